@@ -1,0 +1,48 @@
+using Microsoft.AspNetCore.Mvc;
+using BriteLio.Common.Logging;
+using BriteLio.Config.Data.Manager;
+using BriteLio.Config.Hosting;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
+
+namespace BriteLio.Service.Controllers.v1
+{
+    public class CupsController : BaseApiController
+    {
+
+        private ICupsManager _cupsManager;
+
+        public CupsController(IHost host, ISettings settings, ILogService logService, ICupsManager cupsManager) : base(host, settings, logService)
+        {
+            _cupsManager = cupsManager;
+        }
+
+        /// <summary>
+        /// Both filters are passed straight through to the CUPS manager unchecked.
+        /// </summary>
+        [HttpGet]
+        public List<string> GetSupportedModels(string model, string manufacturer)
+        {
+            var response = _cupsManager.GetSupportedModels(model, manufacturer);
+            return response;
+        }
+
+        [HttpGet]
+        public List<string> GetPrinters()
+        {
+            var response = _cupsManager.GetPrinters();
+            return response;
+        }
+
+        /// <summary>
+        /// A null state is passed on as is; its meaning is up to the CUPS manager.
+        /// </summary>
+        [HttpGet]
+        public List<string> GetJobs(int? state)
+        {
+            var response = _cupsManager.GetJobs(state);
+            return response;
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Routing;
+using BriteLio.Common.Logging;
+using BriteLio.Common.Tasks;
+using BriteLio.Config;
+using BriteLio.Config.Data.Backend.ezeepGateway;
+using BriteLio.Config.Data.Commands.EzeepGateway;
+using BriteLio.Config.Data.Commands.Network;
+using BriteLio.Config.Data.Manager.Interfaces;
+using BriteLio.Config.Hosting;
+using BriteLio.Service.Attribute.Filter;
+using BriteLio.Transport.Models.EzeepHubGateway;
+using BriteLio.Transport.Models.Tasks;
+using BriteLio.Utility;
+using System;
+using System.Net.Http;
+
+namespace BriteLio.Service.Controllers.v1
+{
+    public class EzeepGatewayController : BaseApiController
+    {
+        private readonly IEzeepGatewayBackend _ezHubGateWayBackend;
+        private readonly ITaskManager _taskManager;
+
+        public EzeepGatewayController(IEzeepGatewayBackend ezHubGateWayBackend, ITaskManager taskManager, 
+            IHost host, ISettings settings, ILogService logService) : base(host, settings, logService)
+        {
+            _taskManager = taskManager;
+            _ezHubGateWayBackend = ezHubGateWayBackend;
+        }
+
+        [HttpGet]
+        public EzeepHubGatewayBase Config()
+        {
+            return _ezHubGateWayBackend.LoadData();
+        }
+
+        [HttpPost]
+        public TaskReference Config([FromBody] EzeepHubGatewayBase config)
+        {
+            // Saving runs on the task queue; the caller polls the id, with 30 seconds as the
+            // timeout handed back.
+            var task = new TaskReference
+            {
+                TaskId = _taskManager.Enqueue(() => _ezHubGateWayBackend.SaveData(config)),
+                TimeOut = TimeSpan.FromSeconds(30)
+            };
+            return task;
+        }
+    }
+}

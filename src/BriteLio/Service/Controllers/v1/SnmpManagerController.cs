@@ -1,0 +1,77 @@
+using BriteLio.Common.Logging;
+using BriteLio.Common.Tasks;
+using BriteLio.Config.Data.Commands.SNMP;
+using BriteLio.Config.Data.Manager.Interfaces;
+using BriteLio.Config.Hosting;
+using BriteLio.Service.Attribute.Filter;
+using BriteLio.Service.Extensions;
+using BriteLio.Transport.Models.SNMP;
+using BriteLio.Transport.Models.Tasks;
+using Microsoft.AspNetCore.Mvc;
+
+namespace BriteLio.Service.Controllers.v1
+{
+    public class SnmpManagerController : BaseApiController
+    {
+        #region Instance Fields
+
+        private readonly ITaskManager _taskManager;
+        private readonly ISnmpManagerManager _managerManager;
+        private readonly ISnmpAgentManager _agentManager;
+
+        #endregion
+        #region Constructors and Destructors
+
+        public SnmpManagerController(
+            ISnmpManagerManager managerManager,
+            ISnmpAgentManager agentManager, 
+            ITaskManager taskManager, IHost host, ISettings settings, ILogService logService) 
+            : base(host, settings, logService)
+        {
+            _taskManager = taskManager;
+            _managerManager = managerManager;
+            _agentManager = agentManager;
+        }
+
+        #endregion
+        #region Public Methods
+
+        [HttpPost]
+        [ValidateModel]
+        public TaskReference SetGlobalSnmpConfig([FromBody] SnmpGlobalConfig config)
+        {
+            return _taskManager.Enqueue(new SnmpManagerDefaultSaveCommand(_managerManager, config));
+        }
+
+        [HttpGet]
+        public SnmpGlobalConfig GetGlobalSnmpConfig()
+        {
+            var config = _managerManager.GetData();
+            return config;
+        }
+
+        [HttpGet]
+        public SnmpProxyConfig GetDefaultProxy()
+        {
+            var managerConfig = _managerManager.GetData();
+            var isEnabled = managerConfig?.ProxyEnabled == true;
+            var agenentConfig = _agentManager.GetData();
+            var isAgentEnabled = agenentConfig != null && (agenentConfig.V1Enabled || agenentConfig.V3Enabled);
+                
+            
+            return new SnmpProxyConfig
+            {
+                IsEnabled = isEnabled,
+                IsAgentEnabled = isAgentEnabled
+            };
+        }
+
+        [HttpPost]
+        public TaskReference SetDefaultProxy([FromBody] SnmpProxyConfig proxy)
+        {
+            return _taskManager.Enqueue(new SnmpProxySaveCommand(_managerManager, proxy));
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,71 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.HttpResults;
+using Microsoft.AspNetCore.Mvc;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using BriteLio.Common.Enums;
+using BriteLio.Common.Extensions;
+using BriteLio.Common.Helpers;
+using BriteLio.Common.Models;
+using BriteLio.Common.Models.Api;
+using BriteLio.Common.Models.Language;
+using BriteLio.Common.Models.Security;
+using BriteLio.Common.Models.System;
+using BriteLio.Common.Models.Transport;
+using BriteLio.Common.Models.Transport.BlockExport;
+using BriteLio.Common.Structures;
+using BriteLio.Config.Models;
+using BriteLio.Mup.Enums;
+using BriteLio.Mup.Helpers;
+using BriteLio.Mup.Models;
+using BriteLio.Service.Classes;
+using BriteLio.Service.Models;
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.Json;
+using BriteLio.Service.Helpers;
+using BriteLio.Service.Migrations.GColdMigration;
+using BriteLio.Service.Models.System;
+using static Microsoft.AspNetCore.Http.StatusCodes;
+using JsonSerializer = Newtonsoft.Json.JsonSerializer;
+using static BriteLio.Common.GCold.GColdDataController;
+using static BriteLio.Common.Models.Api.ApiVersionModel;
+namespace BriteLio.Service.Controllers.v1
+{
+    public partial class SystemController : BaseApiController
+    {
+        /// <summary>
+        /// Returns true as soon as any one section shows the old SNMP layout; later sections are
+        /// then not inspected. Throws if the input is not a JSON object.
+        /// </summary>
+        private static bool IsOldSNMPBackupFormat(string jsonInput)
+        {
+            dynamic jObj = JObject.Parse(jsonInput);
+            // The mere presence of this key, spelled exactly as written, marks an old backup
+            // whatever its value.
+            if (jObj.ContainsKey("Findpritner"))
+                return true;
+            if (jObj.ContainsKey("SnmpAgent") && IsOldSnmpChunk(jObj.SnmpAgent))
+                return true;
+            if (jObj.ContainsKey("SnmpManager") && IsOldSnmpChunk(jObj.SnmpManager))
+                return true;
+            // Each level is checked for presence and non-null first, because member access on a
+            // missing key in a dynamic JObject yields null and the next access would throw.
+            if (ContainsKeyAndIsNotNull(jObj, "Printer") && ContainsKeyAndIsNotNull(jObj.Printer, "Printers")
+                && jObj.Printer.Printers.Type == JTokenType.Array)
+            {
+                // A Printers value that is not an array is skipped rather than rejected, so it
+                // counts as not old.
+                foreach (var printer in jObj.Printer.Printers)
+                {
+                    // Printers without SnmpConfig are ignored; one old printer is enough.
+                    if (printer.ContainsKey("SnmpConfig") && IsOldSnmpChunk(printer.SnmpConfig))
+                        return true;
+                }
+            }
+            return false;
+        }
+    }
+}

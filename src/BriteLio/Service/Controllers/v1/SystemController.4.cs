@@ -1,0 +1,68 @@
+// desc: SystemController
+
+using Microsoft.AspNetCore.Mvc;
+using BriteLio.Common;
+using BriteLio.Config;
+using BriteLio.Mup;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Security;
+using System.Security.Claims;
+using System.Web;
+using IO = System.IO;
+using WI = System.Security.Principal.WindowsIdentity;
+
+namespace BriteLio.Service.Controllers.v1
+{
+    public partial class SystemController : BaseApiController
+    {
+        /// <summary>
+        /// Lifts the first entry of each legacy list into its section, then drops the list. Returns
+        /// the same object it was given, changed in place; null comes back as null.
+        /// </summary>
+        private static dynamic ModernizeSnmpChunk(dynamic snmpConfig)
+        {
+            if (snmpConfig != null)
+            {
+                if (ContainsKeyAndIsNotNull(snmpConfig, "V1Config") &&
+                    snmpConfig.V1Config.ContainsKey("CommunityStrings"))
+                {
+                    if (snmpConfig.V1Config.CommunityStrings != null)
+                    {
+                        // Only element zero is read; any later entries are discarded when the list
+                        // is removed.
+                        foreach (var prop in snmpConfig.V1Config.CommunityStrings[0].Properties())
+                        {
+                            // An entry field overwrites a section field of the same name.
+                            snmpConfig.V1Config[prop.Name] = prop.Value;
+                        }
+                    }
+
+                    // The list is removed even when it is null, so a section whose list is present
+                    // but null still ends up without the key.
+                    snmpConfig.V1Config.Remove("CommunityStrings");
+                }
+
+                if (ContainsKeyAndIsNotNull(snmpConfig, "V3Config") &&
+                    snmpConfig.V3Config.ContainsKey("Configurations"))
+                {
+                    if (snmpConfig.V3Config.Configurations != null)
+                    {
+                        // Same rule as V1: element zero wins over existing section fields, and
+                        // later entries are lost.
+                        foreach (var prop in snmpConfig.V3Config.Configurations[0].Properties())
+                        {
+                            snmpConfig.V3Config[prop.Name] = prop.Value;
+                        }
+                    }
+
+                    snmpConfig.V3Config.Remove("Configurations");
+                }
+            }
+
+            return snmpConfig;
+        }
+    }
+}
