@@ -1,0 +1,13 @@
+using BriteLio.Common.Hosting;
+
+namespace BriteLio.Config.Hosting;
+
+/// <summary>
+/// The device the service runs on: its file system, its shell and its environment.
+/// </summary>
+public interface IHost
+{
+    IFileSystem FileSystem { get; }
+    IShell Shell { get; }
+    string GetEnvironmentHttpProxy();
+}

@@ -1,0 +1,2 @@
+global using IHost = BriteLio.Config.Hosting.IHost;
+global using BriteLio.Transport.Models.Tasks;
