@@ -1,4 +1,3 @@
-using System.Web;
 
 namespace BriteLio.Service
 {

@@ -1,18 +1,11 @@
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Mvc.Formatters;
-using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
 using Microsoft.Extensions.FileProviders;
-using BriteLio.Config.Logging;
 using BriteLio.Service.Attribute.Filter;
 using BriteLio.Service.Authentication;
 using BriteLio.Service.Infrastructure.Topics.Extensions;
 using BriteLio.Service.Validation;
-using System;
 using System.IO;
-using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.StaticFiles;
-using Microsoft.Net.Http.Headers;
-using Newtonsoft.Json.Serialization;
 using BriteLio.Service.Extensions;
 
 namespace BriteLio.Service

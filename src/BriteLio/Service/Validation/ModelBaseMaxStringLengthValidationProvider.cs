@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using System.Reflection;
 using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
 using BriteLio.Common.Attribute.Validation;
 using BriteLio.Transport.Models;

@@ -1,4 +1,3 @@
-using System;
 
 namespace BriteLio.Service.Attribute.Filter;
 

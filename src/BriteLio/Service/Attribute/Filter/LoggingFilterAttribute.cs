@@ -1,6 +1,4 @@
-using System;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using BriteLio.Common.Logging;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.AspNetCore.Mvc.Filters;
 using BriteLio.Common;
 using BriteLio.Config;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Translation;
 
 namespace BriteLio.Service.Attribute.Filter;

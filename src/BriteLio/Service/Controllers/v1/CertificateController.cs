@@ -8,7 +8,6 @@ using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
 using BriteLio.Transport.Models.Certificate;
 using BriteLio.Transport.Models.EAP;
-using BriteLio.Transport.Models.Network;
 using BriteLio.Transport.Models.Service;
 using BriteLio.Transport.Models.Tasks;
 using BriteLio.Transport.Translation;
@@ -19,7 +18,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
 namespace BriteLio.Service.Controllers.v1

@@ -3,8 +3,6 @@ using BriteLio.Common.Logging;
 using BriteLio.Config.Data.Manager;
 using BriteLio.Config.Hosting;
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Security.Cryptography.X509Certificates;
 
 namespace BriteLio.Service.Controllers.v1
 {

@@ -3,16 +3,11 @@ using Newtonsoft.Json;
 using BriteLio.Common.Logging;
 using BriteLio.Common.Tasks;
 using BriteLio.Config.Data.Commands.Ezeep;
-using BriteLio.Config.Data.Manager;
 using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Hosting;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Models.Ezeep;
 using BriteLio.Transport.Models.Service;
-using BriteLio.Utility;
-using System.Net.Http;
 using System.Threading.Tasks;
-using DalroTo.BriteLio.Config.Data.Commands.Ezeep;
 
 namespace BriteLio.Service.Controllers.v1
 {

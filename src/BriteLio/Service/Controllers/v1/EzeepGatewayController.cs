@@ -1,19 +1,11 @@
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Routing;
 using BriteLio.Common.Logging;
 using BriteLio.Common.Tasks;
-using BriteLio.Config;
 using BriteLio.Config.Data.Backend.ezeepGateway;
-using BriteLio.Config.Data.Commands.EzeepGateway;
-using BriteLio.Config.Data.Commands.Network;
-using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Hosting;
-using BriteLio.Service.Attribute.Filter;
 using BriteLio.Transport.Models.EzeepHubGateway;
 using BriteLio.Transport.Models.Tasks;
-using BriteLio.Utility;
 using System;
-using System.Net.Http;
 
 namespace BriteLio.Service.Controllers.v1
 {

@@ -5,7 +5,6 @@ using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
 using BriteLio.Service.Extensions;
 using BriteLio.Transport.Models.DiscoverPrinter;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,13 +1,10 @@
-using System;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Mvc;
 using BriteLio.Common;
 using BriteLio.Common.Logging;
 using BriteLio.Common.Extensions;
 using BriteLio.Config.Data.Backend.Mup;
-using BriteLio.Config.Data.Backend.Deployment;
 using BriteLio.Config.Hosting;
-using BriteLio.Config.Utils;
 using BriteLio.Service.Attribute.Filter;
 using BriteLio.Transport.Models.Mup;
 

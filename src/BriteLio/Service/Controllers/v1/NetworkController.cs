@@ -1,20 +1,15 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using BriteLio.Common;
 using BriteLio.Common.Logging;
-using BriteLio.Config;
 using BriteLio.Config.Data.Commands.EAP;
 using BriteLio.Config.Data.Commands.Network;
 using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Models.EAP;
 using BriteLio.Transport.Models.Network;
-using BriteLio.Transport.Models.SNMP;
 using BriteLio.Transport.Translation;
 
 namespace BriteLio.Service.Controllers.v1

@@ -1,6 +1,5 @@
 #region
 
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Mvc;
@@ -10,13 +9,10 @@ using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Data.Backend.Mup;
 using BriteLio.Config.Hosting;
 using BriteLio.Config.Data.Backend.DalroTo;
-using BriteLio.Config.Data.Backend;
 using BriteLio.Common.Logging;
 using BriteLio.Service.Attribute.Filter;
 using BriteLio.Transport.Models.DiscoverPrinter;
 using BriteLio.Transport.Models.Printing;
-using BriteLio.Transport.Models.Service;
-using BriteLio.Transport.Models.SNMP;
 
 #pragma warning disable 1591
 

@@ -6,11 +6,9 @@ using BriteLio.Common.Sections;
 using BriteLio.Common.Tasks;
 using BriteLio.Config.Data.Commands.Network;
 using BriteLio.Config.Data.Commands.System;
-using BriteLio.Config.Data.Manager;
 using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Models.Network;
 using BriteLio.Transport.Models.Tasks;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Extensions.Primitives;
 using BriteLio.Common.Extensions.Security;
 using BriteLio.Common.Logging;
 using BriteLio.Config.Data.Manager.Interfaces;

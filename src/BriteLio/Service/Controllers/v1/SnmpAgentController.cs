@@ -6,7 +6,6 @@ using BriteLio.Config.Data.Commands.SNMP;
 using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Models.SNMP;
 using BriteLio.Transport.Models.SNMP.V1;
 using BriteLio.Transport.Models.SNMP.V3;

@@ -1,14 +1,3 @@
-using Microsoft.AspNetCore.Mvc;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
-using BriteLio.Auditing.Payloads;
-using BriteLio.Auditing.Payloads.Mup;
-using BriteLio.Common;
-using BriteLio.Config;
-using BriteLio.Config.EventHandlers;
-using BriteLio.PhysicalLayer;
-using BriteLio.Transport;
-using System.Net.NetworkInformation;
 
 namespace BriteLio.Service.Controllers.v1
 {

@@ -1,16 +1,5 @@
 // desc: SystemController
 
-using Microsoft.AspNetCore.Mvc;
-using BriteLio.Common;
-using BriteLio.Config;
-using BriteLio.Mup;
-using System.Collections.Generic;
-using System.ComponentModel.Design;
-using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Security;
-using System.Security.Claims;
-using System.Web;
 using IO = System.IO;
 using WI = System.Security.Principal.WindowsIdentity;
 

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
-using BriteLio.Common;
 using BriteLio.Common.Logging;
 using BriteLio.Common.Tasks;
 using BriteLio.Config;
 using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Models.Tasks;
 
 namespace BriteLio.Service.Controllers.v1;

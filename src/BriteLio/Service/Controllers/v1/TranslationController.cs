@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Mvc;
 using BriteLio.Common.Logging;
 using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Translation;
 
 namespace BriteLio.Service.Controllers.v1;

@@ -8,7 +8,6 @@ using BriteLio.Config.Data.Commands.Network;
 using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Hosting;
 using BriteLio.Service.Attribute.Filter;
-using BriteLio.Service.Extensions;
 using BriteLio.Transport.Models.Network;
 
 namespace BriteLio.Service.Controllers.v1;

@@ -17,7 +17,6 @@ using BriteLio.Config.Data.Backend.Proxy;
 using BriteLio.Config.Data.Backend.Service;
 using BriteLio.Config.Data.Backend.SNMP;
 using BriteLio.Config.Data.Backend.Strato;
-using BriteLio.Config.Data.Backend.Text;
 using BriteLio.Config.Data.Backend.DalroTo;
 using BriteLio.Config.Data.Backend.Time;
 using BriteLio.Config.Data.Backend.Token;
@@ -25,7 +24,6 @@ using BriteLio.Config.Data.Backend.ezeep;
 using BriteLio.Config.Data.Backend.ezeepGateway;
 using BriteLio.Service.Infrastructure.Topics.Base;
 using BriteLio.Transport.Models.SNMP;
-using DalroTo.BriteLio.Config.Data.Backend.Certificate;
 
 namespace BriteLio.Service.Infrastructure.Topics
 {

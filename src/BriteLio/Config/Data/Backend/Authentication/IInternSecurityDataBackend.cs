@@ -1,0 +1,7 @@
+using BriteLio.Transport.Models.Authentication;
+
+namespace BriteLio.Config.Data.Backend.Authentication;
+
+public interface IInternSecurityDataBackend : IInternalDataBackend<SecurityConfig>
+{
+}

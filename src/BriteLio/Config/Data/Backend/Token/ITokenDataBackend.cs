@@ -1,0 +1,7 @@
+using BriteLio.Transport.Models.Authentication;
+
+namespace BriteLio.Config.Data.Backend.Token;
+
+public interface ITokenDataBackend : IInternalDataBackend<TokenConfig>
+{
+}

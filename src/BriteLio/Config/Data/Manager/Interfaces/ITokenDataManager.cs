@@ -1,0 +1,7 @@
+using BriteLio.Transport.Models.Authentication;
+
+namespace BriteLio.Config.Data.Manager.Interfaces;
+
+public interface ITokenDataManager : IDataManager<TokenConfig>
+{
+}

@@ -1,0 +1,1 @@
+document.getElementById("app").dataset.version = document.querySelector("meta[name=ui-version]").content;

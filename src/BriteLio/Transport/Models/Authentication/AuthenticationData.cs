@@ -1,0 +1,6 @@
+namespace BriteLio.Transport.Models.Authentication;
+
+public class AuthenticationData : ModelBase
+{
+    public string Password { get; set; }
+}
