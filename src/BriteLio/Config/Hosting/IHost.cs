@@ -9,5 +9,7 @@ public interface IHost
 {
     IFileSystem FileSystem { get; }
     IShell Shell { get; }
+    /// <summary>The folder that holds the stored configuration.</summary>
+    string DataPath { get; }
     string GetEnvironmentHttpProxy();
 }

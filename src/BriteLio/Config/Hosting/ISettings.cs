@@ -18,4 +18,29 @@ public interface ISettings
     double SessionTimeoutHours { get; }
     string ExternalSyslogFilePath { get; }
     string ExternalSyslogAdditionalFileNames { get; }
+    /// <summary>The update server's firmware versions list.</summary>
+    string FirmwareVersionsUrl { get; }
+    /// <summary>A file holding the running firmware's version.</summary>
+    string FirmwareVersionFilePath { get; }
+    /// <summary>The activity record of the device's personal printing service.</summary>
+    string PersonalPrintingActivityFilePath { get; }
+    /// <summary>The configuration file of the device's SNMP agent (snmpd).</summary>
+    string SnmpAgentConfigPath { get; }
+    /// <summary>The environment file the device's tools read (the HTTP proxy is applied there).</summary>
+    string EnvironmentFilePath { get; }
+    /// <summary>
+    /// The certificate store: one PEM file per certificate; locked uploads wait in its
+    /// "unconfirmed" subfolder. Unset: "certificates" in the data folder.
+    /// </summary>
+    string CertificateStorePath { get; }
+    /// <summary>Base address of the universal-print sign-in service (device-code sign-in).</summary>
+    string MupSignInUrl { get; }
+    /// <summary>Base address of the universal-print service that printers are registered with.</summary>
+    string MupServiceUrl { get; }
+    /// <summary>The folder of the device's service files, where the IPP proxies' files go.</summary>
+    string IppProxyServicePath { get; }
+    /// <summary>The kernel's USB printer class folder: one folder per port with device/ieee1284_id.</summary>
+    string UsbPrinterPath { get; }
+    /// <summary>Seconds between two rounds of automatic printer adding (60 when unset).</summary>
+    int AutoAddIntervalSeconds { get; }
 }

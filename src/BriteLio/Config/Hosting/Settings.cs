@@ -12,7 +12,18 @@ public class Settings : ISettings
     public double SessionTimeoutHours { get; set; }
     public string ExternalSyslogFilePath { get; set; }
     public string ExternalSyslogAdditionalFileNames { get; set; }
+    public string FirmwareVersionsUrl { get; set; }
+    public string FirmwareVersionFilePath { get; set; }
+    public string PersonalPrintingActivityFilePath { get; set; }
+    public string SnmpAgentConfigPath { get; set; }
+    public string EnvironmentFilePath { get; set; }
+    public string CertificateStorePath { get; set; }
 
+    public string MupSignInUrl { get; set; }
+    public string MupServiceUrl { get; set; }
+    public string IppProxyServicePath { get; set; }
+    public string UsbPrinterPath { get; set; }
+    public int AutoAddIntervalSeconds { get; set; }
     /// <summary>
     /// Makes every relative path absolute against the content root.
     /// </summary>

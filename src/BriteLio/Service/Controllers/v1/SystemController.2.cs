@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using static Microsoft.AspNetCore.Http.StatusCodes;
 using JsonSerializer = Newtonsoft.Json.JsonSerializer;
-using static BriteLio.Common.GCold.GColdDataController;
-using static BriteLio.Common.Models.Api.ApiVersionModel;
 namespace BriteLio.Service.Controllers.v1
 {
     public partial class SystemController : BaseApiController

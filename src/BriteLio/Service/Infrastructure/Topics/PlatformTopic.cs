@@ -21,8 +21,21 @@ namespace BriteLio.Service.Infrastructure.Topics
             services.AddSingleton<ILogService>(sp => new LogService(sp.GetRequiredService<ILoggerFactory>(), settings.LogFilePath));
             services.AddSingleton<IFileSystem, FileSystem>();
             services.AddSingleton<IShell>(new Shell(settings.DeviceToolsPath));
-            services.AddSingleton<IHost, Host>();
+            services.AddSingleton<IHost, BriteLio.Config.Hosting.Host>();
+            var certificateStorePath = settings.CertificateStorePath ?? Path.Combine(settings.DataPath ?? string.Empty, "certificates");
+            services.AddSingleton<BriteLio.Common.Certificates.ICertificateLoader>(new BriteLio.Common.Certificates.CertificateLoader(
+                new BriteLio.Common.Certificates.CertificateFolderStore(certificateStorePath), Path.Combine(certificateStorePath, "unconfirmed")));
             services.AddTransient<IHeaderWriterMiddleware, HeaderWriter>();
+            // One shared table set: TranslationController sets its filter on it.
+            services.AddSingleton<BriteLio.Transport.Translation.Translations>();
+            services.AddTransient<IMupShellInteractor, MupShellInteractor>();
+            services.AddTransient<BriteLio.Config.Data.Backend.Service.IInternServiceDataBackend, BriteLio.Config.Data.Backend.Service.InternServiceDataBackend>();
+            // One automatic adding service for the whole application: it keeps its background loop.
+            services.AddSingleton<BriteLio.Config.Data.Manager.AutoAddPrinter.IAutoAddService, BriteLio.Config.Data.Manager.AutoAddPrinter.AutoAddService>();
+            // SystemController takes the cache service by its class: the same instance runs as hosted service.
+            services.AddSingleton<BriteLio.Service.Services.FirmwareVersionsCacheService>();
+            services.AddHostedService(sp => sp.GetRequiredService<BriteLio.Service.Services.FirmwareVersionsCacheService>());
+            services.AddHostedService<BriteLio.Service.Services.WlanService>();
         }
     }
 }

@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.Certificate;
+
+public class CertificatesBackupBackend : ICertificatesBackupBackend
+{
+}

@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.DalroTo;
+
+public class DalroToBackend : IInternDalroToBackend
+{
+}

@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.Logs;
+
+public class ExternalPromtailBackend : IExternalPromtailBackend
+{
+}

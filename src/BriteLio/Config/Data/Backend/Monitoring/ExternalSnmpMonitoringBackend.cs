@@ -1,0 +1,64 @@
+using System.Text;
+using BriteLio.Config.Hosting;
+using BriteLio.Transport.Models.SNMP;
+
+namespace BriteLio.Config.Data.Backend.Monitoring;
+
+/// <summary>
+/// Queries with net-snmp's snmpget: v3 when the config has it on, else v2c with the community.
+/// </summary>
+public class ExternalSnmpMonitoringBackend : IExternalSnmpMonitoringBackend
+{
+    private readonly IHost _host;
+
+    public ExternalSnmpMonitoringBackend(IHost host)
+    {
+        _host = host;
+    }
+
+    public Task<Dictionary<string, string>> Get(string address, PrinterSnmpConfig config, IReadOnlyList<string> oids)
+    {
+        var credentials = Credentials(config);
+        if (credentials == null)
+            return Task.FromResult<Dictionary<string, string>>(null);
+
+        var target = address.Contains(':') ? $"udp6:[{address}]:{config.Port}" : $"udp:{address}:{config.Port}";
+        var commandLine = $"snmpget -m '' -t 1 -r 1 -Oqv {credentials} {Quote(target)} {string.Join(" ", oids)}";
+        return Task.Run(() =>
+        {
+            var result = _host.Shell.Run(commandLine);
+            if (!result.Success)
+                return null;
+            var lines = result.Output.Split('\n');
+            var values = new Dictionary<string, string>();
+            for (var i = 0; i < oids.Count && i < lines.Length; i++)
+            {
+                var value = lines[i].Trim();
+                if (value.StartsWith("No Such "))
+                    continue;
+                values[oids[i]] = value.Length > 1 && value[0] == '"' && value[^1] == '"' ? value[1..^1] : value;
+            }
+            return values;
+        });
+    }
+
+    private static string Credentials(PrinterSnmpConfig config)
+    {
+        if (config.V3Enabled && config.V3Config != null)
+        {
+            var v3 = config.V3Config;
+            var text = new StringBuilder("-v3 -u ").Append(Quote(v3.UserName));
+            if (string.IsNullOrEmpty(v3.AuthPassword))
+                return text.Append(" -l noAuthNoPriv").ToString();
+            text.Append(" -a ").Append(Quote(v3.AuthProtocol)).Append(" -A ").Append(Quote(v3.AuthPassword));
+            if (string.IsNullOrEmpty(v3.PrivPassword))
+                return text.Append(" -l authNoPriv").ToString();
+            return text.Append(" -l authPriv -x ").Append(Quote(v3.PrivProtocol)).Append(" -X ").Append(Quote(v3.PrivPassword)).ToString();
+        }
+        if (config.V1Enabled && config.V1Config != null)
+            return "-v2c -c " + Quote(config.V1Config.Community);
+        return null;
+    }
+
+    private static string Quote(string value) => "'" + (value ?? "").Replace("'", "'\\''") + "'";
+}

@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.Network;
+
+public class ExternalHostnameDataBackend : IExternalHostnameDataBackend
+{
+}

@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.PersonalPrinting.CardReader;
+
+public class ExternPcscdBackend : IExternPcscdBackend
+{
+}

@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.PersonalPrinting;
+
+public class ExternFollowMeConfigDataBackend : IExternPPConfigBackend
+{
+}

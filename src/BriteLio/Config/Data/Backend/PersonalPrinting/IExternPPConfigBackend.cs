@@ -1,0 +1,6 @@
+namespace BriteLio.Config.Data.Backend.PersonalPrinting;
+
+/// <summary>Registered for the device's personal printing service; no job uses it yet.</summary>
+public interface IExternPPConfigBackend
+{
+}

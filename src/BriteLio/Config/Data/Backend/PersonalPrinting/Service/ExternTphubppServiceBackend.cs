@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.PersonalPrinting.Service;
+
+public class ExternTphubppServiceBackend : IExternPPServiceBackend
+{
+}

@@ -1,0 +1,7 @@
+using BriteLio.Transport.Models.SNMP;
+
+namespace BriteLio.Config.Data.Backend.SNMP;
+
+public interface IInternalSnmpAgentBackend : IInternalDataBackend<SnmpAgentConfig>
+{
+}

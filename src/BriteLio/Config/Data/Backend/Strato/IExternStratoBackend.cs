@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.Strato;
+
+public interface IExternStratoBackend
+{
+}

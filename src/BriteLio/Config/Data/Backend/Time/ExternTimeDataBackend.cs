@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.Time;
+
+public class ExternTimeDataBackend : IExternTimeDataBackend
+{
+}

@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Backend.ezeep;
+
+public class ExternalEzeepBackend : IExternalEzeepBackend
+{
+}

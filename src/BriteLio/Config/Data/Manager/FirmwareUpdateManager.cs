@@ -1,0 +1,7 @@
+using BriteLio.Config.Data.Manager.Interfaces;
+
+namespace BriteLio.Config.Data.Manager;
+
+public class FirmwareUpdateManager : IFirmwareUpdateManager
+{
+}

@@ -1,0 +1,7 @@
+using BriteLio.Transport.Models.Network;
+
+namespace BriteLio.Config.Data.Manager.Interfaces;
+
+public interface IProxyDataManager : IDataManager<ProxyConfig>
+{
+}

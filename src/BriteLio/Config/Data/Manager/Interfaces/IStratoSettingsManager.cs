@@ -1,0 +1,5 @@
+namespace BriteLio.Config.Data.Manager.Interfaces;
+
+public interface IStratoSettingsManager
+{
+}

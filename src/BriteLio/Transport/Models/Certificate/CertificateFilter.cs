@@ -1,0 +1,6 @@
+namespace BriteLio.Transport.Models.Certificate;
+
+public class CertificateFilter : ModelBase
+{
+    public bool HasPrivateKey { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace BriteLio.Transport.Models.Certificate;
+
+public class CertificateUnlock : ModelBase
+{
+    public string Password { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace BriteLio.Transport.Models.Mup;
+
+public class MupDriverList : List<MupDriverItem>
+{
+}

@@ -1,0 +1,6 @@
+namespace BriteLio.Transport.Models.Time;
+
+public class TimeSysConfig : ModelBase
+{
+    public string TimeZone { get; set; } = "UTC";
+}
