@@ -147,21 +147,32 @@ public class GeneralSettingsTests
         Assert.Equal(new[] { 5001 }, (await Json(await client.GetAsync("api/v1/DalroTo/GetConConfig"))).Select(c => (int)c["Port"]));
     }
 
+    private static string StoreCertificate(string store, bool withKey)
+    {
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        var cert = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=ssl", rsa, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        Directory.CreateDirectory(store);
+        File.WriteAllText(Path.Combine(store, cert.Thumbprint + ".pem"), cert.ExportCertificatePem() + "\n" + (withKey ? rsa.ExportPkcs8PrivateKeyPem() : ""));
+        return cert.Thumbprint;
+    }
+
     [Fact]
     public async Task SslSelectionNeedsAStoredCertificateWithPrivateKey()
     {
         using var factory = new ServiceFactory();
-        File.WriteAllText(Path.Combine(factory.DataPath, "service.json"), "{'CertificateConfig':{'DescCertificates':[{'Thumbprint':'AA','HasPrivateKey':true},{'Thumbprint':'BB','HasPrivateKey':false}]}}");
+        var withKeyThumbprint = StoreCertificate(Path.Combine(factory.DataPath, "certificates"), true);
+        var withoutKey = StoreCertificate(Path.Combine(factory.DataPath, "certificates"), false);
         var client = await factory.SignedInClient();
 
         var withKey = await Json(await client.PostAsJsonAsync("api/v1/SslConfig/GetCertificateEntriesFilteredBy", new { HasPrivateKey = true }));
-        var refused = await client.PostAsJsonAsync("api/v1/SslConfig/SetConfig", new { UseWebServerCertificate = true, WebServerCertificate = "BB" });
-        (await client.PostAsJsonAsync("api/v1/SslConfig/SetConfig", new { UseRootPrintCertificate = true, RootPrintCertificate = "AA", WebServerCertificate = "BB" })).EnsureSuccessStatusCode();
+        var refused = await client.PostAsJsonAsync("api/v1/SslConfig/SetConfig", new { UseWebServerCertificate = true, WebServerCertificate = withoutKey });
+        (await client.PostAsJsonAsync("api/v1/SslConfig/SetConfig", new { UseRootPrintCertificate = true, RootPrintCertificate = withKeyThumbprint, WebServerCertificate = withoutKey })).EnsureSuccessStatusCode();
         var config = await Json(await client.GetAsync("api/v1/SslConfig/GetConfig"));
 
-        Assert.Equal(new[] { "AA" }, withKey.Select(c => (string)c["Thumbprint"]));
+        Assert.Equal(new[] { withKeyThumbprint }, withKey.Select(c => (string)c["Thumbprint"]));
         Assert.Equal("InvalidCertificateSelection", (string)(await Json(refused))["WebServerCertificate"][0]);
-        Assert.Equal("AA", (string)config["RootPrintCertificate"]);
+        Assert.Equal(withKeyThumbprint, (string)config["RootPrintCertificate"]);
         Assert.False((bool)config["UseWebServerCertificate"]);
     }
 

@@ -172,4 +172,17 @@ public class PlatformTests
         Assert.Contains("==>> GET /api/v1/Security/GetConfig", log);
         Assert.Contains("<<== GET 200 /api/v1/Security/GetConfig", log);
     }
+
+    [Fact]
+    public async Task UnexpectedFailureAnswersGenericKey()
+    {
+        using var factory = new ServiceFactory();
+        var client = await factory.SignedInClient();
+        File.WriteAllText(Path.Combine(factory.DataPath, "security.json"), "{ broken");
+
+        var response = await client.GetAsync("api/v1/Security/GetConfig");
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal("ERROR_UNEXPECTED_ERROR", (string)(await Json(response))["general"][0]);
+    }
 }
