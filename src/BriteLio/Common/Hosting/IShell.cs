@@ -14,4 +14,6 @@ public class ShellResult
     public string Output { get; set; }
     public string Error { get; set; }
     public bool Success => ExitCode == 0;
+    /// <summary>The non-empty lines of the output.</summary>
+    public string[] Lines => (Output ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries);
 }

@@ -12,6 +12,9 @@ public class Shell : IShell
         _toolsPath = toolsPath;
     }
 
+    /// <summary>The value as one single-quoted shell word.</summary>
+    public static string Quote(string value) => "'" + (value ?? "").Replace("'", "'\\''") + "'";
+
     public ShellResult Run(string commandLine)
     {
         var info = new ProcessStartInfo("/bin/sh")

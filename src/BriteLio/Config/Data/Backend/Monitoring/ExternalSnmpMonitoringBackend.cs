@@ -1,4 +1,5 @@
 using System.Text;
+using BriteLio.Common.Hosting;
 using BriteLio.Config.Hosting;
 using BriteLio.Transport.Models.SNMP;
 
@@ -23,7 +24,7 @@ public class ExternalSnmpMonitoringBackend : IExternalSnmpMonitoringBackend
             return Task.FromResult<Dictionary<string, string>>(null);
 
         var target = address.Contains(':') ? $"udp6:[{address}]:{config.Port}" : $"udp:{address}:{config.Port}";
-        var commandLine = $"snmpget -m '' -t 1 -r 1 -Oqv {credentials} {Quote(target)} {string.Join(" ", oids)}";
+        var commandLine = $"snmpget -m '' -t 1 -r 1 -Oqv {credentials} {Shell.Quote(target)} {string.Join(" ", oids)}";
         return Task.Run(() =>
         {
             var result = _host.Shell.Run(commandLine);
@@ -47,18 +48,17 @@ public class ExternalSnmpMonitoringBackend : IExternalSnmpMonitoringBackend
         if (config.V3Enabled && config.V3Config != null)
         {
             var v3 = config.V3Config;
-            var text = new StringBuilder("-v3 -u ").Append(Quote(v3.UserName));
+            var text = new StringBuilder("-v3 -u ").Append(Shell.Quote(v3.UserName));
             if (string.IsNullOrEmpty(v3.AuthPassword))
                 return text.Append(" -l noAuthNoPriv").ToString();
-            text.Append(" -a ").Append(Quote(v3.AuthProtocol)).Append(" -A ").Append(Quote(v3.AuthPassword));
+            text.Append(" -a ").Append(Shell.Quote(v3.AuthProtocol)).Append(" -A ").Append(Shell.Quote(v3.AuthPassword));
             if (string.IsNullOrEmpty(v3.PrivPassword))
                 return text.Append(" -l authNoPriv").ToString();
-            return text.Append(" -l authPriv -x ").Append(Quote(v3.PrivProtocol)).Append(" -X ").Append(Quote(v3.PrivPassword)).ToString();
+            return text.Append(" -l authPriv -x ").Append(Shell.Quote(v3.PrivProtocol)).Append(" -X ").Append(Shell.Quote(v3.PrivPassword)).ToString();
         }
         if (config.V1Enabled && config.V1Config != null)
-            return "-v2c -c " + Quote(config.V1Config.Community);
+            return "-v2c -c " + Shell.Quote(config.V1Config.Community);
         return null;
     }
 
-    private static string Quote(string value) => "'" + (value ?? "").Replace("'", "'\\''") + "'";
 }

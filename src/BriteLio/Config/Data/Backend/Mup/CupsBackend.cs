@@ -56,7 +56,6 @@ public class CupsBackend : ICupsBackend
 
     private List<string> Lines(string commandLine)
     {
-        var result = _shell.Run(commandLine);
-        return (result.Output ?? string.Empty).Split('\n', StringSplitOptions.RemoveEmptyEntries).ToList();
+        return _shell.Run(commandLine).Lines.ToList();
     }
 }

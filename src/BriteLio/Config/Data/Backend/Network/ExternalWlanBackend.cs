@@ -49,7 +49,7 @@ public class ExternalWlanBackend : IExternalWlanBackend
 
     public bool HasWiFiOrEthernetNetworkConnection()
     {
-        return Nmcli.Lines(Check(Nmcli.Run(_shell, "-t", "-f", "TYPE,NAME", "connection", "show", "--active")))
+        return Check(Nmcli.Run(_shell, "-t", "-f", "TYPE,NAME", "connection", "show", "--active")).Lines
             .Select(Nmcli.Fields)
             .Any(f => (f[0] == "802-3-ethernet" || f[0] == "802-11-wireless") && f[1] != Nmcli.AccessPointConnection);
     }
@@ -62,7 +62,7 @@ public class ExternalWlanBackend : IExternalWlanBackend
 
     public IEnumerable<WlanNetwork> List()
     {
-        return Nmcli.Lines(Check(Nmcli.Run(_shell, "-t", "-f", "IN-USE,SSID,SIGNAL", "device", "wifi", "list", "--rescan", "yes")))
+        return Check(Nmcli.Run(_shell, "-t", "-f", "IN-USE,SSID,SIGNAL", "device", "wifi", "list", "--rescan", "yes")).Lines
             .Select(Nmcli.Fields)
             .Select(f => new WlanNetwork { Connected = f[0] == "*", SSID = f[1], SignalPercent = int.TryParse(f[2], out var signal) ? signal : 0 })
             .ToList();

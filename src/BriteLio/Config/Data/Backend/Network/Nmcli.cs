@@ -13,7 +13,7 @@ public static class Nmcli
 
     public static ShellResult Run(IShell shell, params string[] args)
     {
-        return shell.Run("nmcli " + string.Join(" ", args.Select(arg => "'" + (arg ?? "").Replace("'", "'\\''") + "'")));
+        return shell.Run("nmcli " + string.Join(" ", args.Select(Shell.Quote)));
     }
 
     /// <summary>The fields of one line of terse (-t) output, ':' and '\' unescaped.</summary>
@@ -30,10 +30,5 @@ public static class Nmcli
                 fields[^1] += line[i];
         }
         return fields;
-    }
-
-    public static IEnumerable<string> Lines(ShellResult result)
-    {
-        return (result.Output ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries);
     }
 }

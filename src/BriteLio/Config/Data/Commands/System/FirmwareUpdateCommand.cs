@@ -1,3 +1,4 @@
+using BriteLio.Common.Hosting;
 using BriteLio.Common.Tasks;
 using BriteLio.Config.Data.Manager.Interfaces;
 using BriteLio.Config.Hosting;
@@ -32,7 +33,7 @@ public class FirmwareUpdateCommand : CommandBase
         try
         {
             _manager.Action(change => change.Data.IsRestarting = true, false);
-            if (!_host.Shell.Run("swupdate -i '" + _filePath.Replace("'", "'\\''") + "'").Success)
+            if (!_host.Shell.Run("swupdate -i " + Shell.Quote(_filePath)).Success)
             {
                 _manager.Action(change => change.Data.IsRestarting = false, false);
                 throw new CommandException(UpdateFailed);
