@@ -55,7 +55,7 @@ public class CertificateFolderStore : ICertificateStore
         File.Delete(FileOf(fingerprint));
     }
 
-    private string FileOf(string fingerprint)
+    public string FileOf(string fingerprint)
     {
         return Path.Combine(_folder, Path.GetFileName(fingerprint) + ".pem");
     }

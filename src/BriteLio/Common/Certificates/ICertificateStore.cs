@@ -10,4 +10,6 @@ public interface ICertificateStore
     IEnumerable<StoredCertificate> List();
     void Add(X509Certificate2 certificate);
     void Remove(string fingerprint);
+    /// <summary>The file that holds the certificate (and its key) of this fingerprint.</summary>
+    string FileOf(string fingerprint);
 }

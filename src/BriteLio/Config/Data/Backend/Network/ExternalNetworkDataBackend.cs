@@ -1,5 +1,5 @@
 using BriteLio.Common.Hosting;
-using BriteLio.Config.Hosting;
+using BriteLio.Common.Certificates;
 using BriteLio.Transport.Models.EAP;
 using BriteLio.Transport.Models.Network;
 
@@ -13,12 +13,12 @@ public class ExternalNetworkDataBackend : IexternalNetworkDataBackend
 {
     private const string ApplyFailed = "ERROR_NETWORK_APPLY_FAILED";
     private readonly IShell _shell;
-    private readonly ISettings _settings;
+    private readonly ICertificateLoader _certificates;
 
-    public ExternalNetworkDataBackend(IShell shell, ISettings settings)
+    public ExternalNetworkDataBackend(IShell shell, ICertificateLoader certificates)
     {
         _shell = shell;
-        _settings = settings;
+        _certificates = certificates;
     }
 
     public void SaveData(NetworkConfig data)
@@ -55,10 +55,10 @@ public class ExternalNetworkDataBackend : IexternalNetworkDataBackend
         return modify.ToArray();
     }
 
-    /// <summary>The certificate store (as PlatformTopic sets it up) keeps each certificate, with its key, as a PEM file named by thumbprint.</summary>
+    /// <summary>The store's file of the certificate, which also holds its key.</summary>
     private string CertificateFile(string thumbprint)
     {
-        return string.IsNullOrWhiteSpace(thumbprint) ? "" : Path.Combine(_settings.CertificateStorePath ?? Path.Combine(_settings.DataPath ?? "", "certificates"), Path.GetFileName(thumbprint) + ".pem");
+        return string.IsNullOrWhiteSpace(thumbprint) ? "" : _certificates.Store.FileOf(thumbprint);
     }
 
     private void Apply(params string[] args)

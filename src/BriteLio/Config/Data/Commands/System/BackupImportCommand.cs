@@ -55,8 +55,7 @@ public class BackupImportCommand : CommandBase
         {
             // Stop first so a running service picks up the restored settings when started again.
             _autoAddService.Stop();
-            if (discovery.IsActive && discovery.AutoAddServiceSettings?.IsActive == true)
-                _autoAddService.Start();
+            _autoAddService.StartIfActive();
         }
         return Task.CompletedTask;
     }
