@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
@@ -13,8 +14,6 @@ public class BackupFirmwareTests
 {
     private static readonly string Installed = Path.Combine(Environment.GetEnvironmentVariable("DEVICE_STATE")
         ?? Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/device/state")), "firmware-installed.img");
-
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     private static async Task<JToken> WaitFor(HttpClient client, HttpResponseMessage queued)
     {

@@ -5,12 +5,12 @@ using System.Security.Cryptography.X509Certificates;
 using BriteLio.Common.Certificates;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
 public class CertificateTests
 {
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     private static X509Certificate2 NewCertificate(string name)
     {

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
@@ -45,8 +46,6 @@ public class CloudConnectorTests : IAsyncLifetime
         ["MupServiceUrl"] = _cloudUrl + "/mup/print",
         ["IppProxyServicePath"] = Path.Combine(_tools, "systemd"),
     });
-
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     /// <summary>Waits for the task a job answered with; returns its result.</summary>
     private static async Task<JToken> Done(HttpClient client, HttpResponseMessage job)

@@ -7,12 +7,12 @@ using BriteLio.Transport.Translation;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
 public class GeneralSettingsTests
 {
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     private static string Temp(string name) => Path.Combine(Path.GetTempPath(), "britelio-tests", Guid.NewGuid().ToString("N"), name);
 

@@ -4,13 +4,13 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
 /// <summary>Network and WLAN settings, on copies of the nmcli and iw stand-ins.</summary>
 public class NetworkTests
 {
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     private static async Task<JToken> Get(HttpClient client, string url) => await Json(await client.GetAsync("api/v1/" + url));
 

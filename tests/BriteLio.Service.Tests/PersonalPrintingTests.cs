@@ -6,12 +6,12 @@ using System.Security.Cryptography.X509Certificates;
 using BriteLio.Common.Certificates;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
 public class PersonalPrintingTests
 {
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     private static object Mapping(string thumbprint, params string[] servers) => new
     {

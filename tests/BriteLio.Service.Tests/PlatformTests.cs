@@ -5,14 +5,13 @@ using BriteLio.Config;
 using Newtonsoft.Json.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
 public class PlatformTests
 {
     private static readonly string UiVersion = typeof(Startup).Assembly.GetName().Version.ToString();
-
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     [Fact]
     public async Task IndexPageAndUiFilesAreServed()

@@ -62,6 +62,9 @@ public class ServiceFactory : WebApplicationFactory<Program>
         };
     }
 
+    /// <summary>The response body as JSON.</summary>
+    public static async Task<Newtonsoft.Json.Linq.JToken> Json(HttpResponseMessage response) => Newtonsoft.Json.Linq.JToken.Parse(await response.Content.ReadAsStringAsync());
+
     /// <summary>A request from the device itself.</summary>
     public static HttpRequestMessage Loopback(HttpMethod method, string url, object body = null)
     {

@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static BriteLio.Service.Tests.ServiceFactory;
 
 namespace BriteLio.Service.Tests;
 
@@ -19,8 +20,6 @@ public class SnmpTests
         var log = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/device/state/systemctl/log");
         return File.Exists(log) ? File.ReadAllLines(log).Count(line => line == action + " snmpd") : 0;
     }
-
-    private static async Task<JToken> Json(HttpResponseMessage response) => JToken.Parse(await response.Content.ReadAsStringAsync());
 
     private static ServiceFactory Factory(out string agentFile)
     {
