@@ -141,6 +141,13 @@ public class BackupFirmwareTests
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Equal("ERROR_FIRMWARE_UPDATE_FAILED", (string)(await Json(response))["general"][0]);
+
+        // An empty image on the device fails at the update tool, and the status is not left restarting.
+        var empty = Path.Combine(factory.DataPath, "empty.bin");
+        File.WriteAllBytes(empty, Array.Empty<byte>());
+        var local = await WaitFor(client, await client.PostAsJsonAsync("api/v1/System/PerformUpdateLocal", empty));
+        Assert.Equal("ERROR_FIRMWARE_UPDATE_FAILED", (string)local["Errors"][0]);
+        Assert.False((bool)(await Json(await client.GetAsync("api/v1/Version/GetConfig")))["IsRestarting"]);
     }
 
     [Fact]

@@ -150,6 +150,10 @@ public class CloudConnectorTests : IAsyncLifetime
         Assert.True((bool)config["Enabled"]);
         Assert.Equal("enabled", File.ReadAllText(Path.Combine(_tools, "state", "systemctl", "ezeep-hub-gateway.enabled")).Trim());
         Assert.Equal("active", File.ReadAllText(Path.Combine(_tools, "state", "systemctl", "ezeep-hub-gateway.active")).Trim());
+
+        // A body that doesn't bind fails the save and leaves the stored setting as it was.
+        Assert.True((bool)(await Done(client, await client.PostAsJsonAsync("api/v1/EzeepGateway/Config", new { Enabled = "maybe" })))["HasFailed"]);
+        Assert.True((bool)(await Json(await client.GetAsync("api/v1/EzeepGateway/Config")))["Enabled"]);
     }
 
     [Fact]

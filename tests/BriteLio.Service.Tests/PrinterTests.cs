@@ -98,6 +98,18 @@ public class PrinterTests
     }
 
     [Fact]
+    public async Task DiscoveredPrinterWithoutIpIsRefusedAndDiscoveryGoesOn()
+    {
+        using var factory = Device(new[] { Hp });
+        var client = await factory.SignedInClient();
+        await Get(client, "FindPrinter/GET?forceBroadCast=true");
+
+        Assert.Equal(HttpStatusCode.BadRequest, (await Send(client, "FindPrinter/UpdateSingle", new { Name = "NoIp", Hide = true })).StatusCode);
+        await Post(client, "FindPrinter/Update", new[] { new { Name = "Other", IP = "192.0.2.99" } });
+        Assert.Equal(new[] { "192.0.2.21", "192.0.2.99" }, (await Get(client, "FindPrinter/GET?ShowHidden=true"))["Printers"].Select(p => (string)p["IP"]).OrderBy(ip => ip));
+    }
+
+    [Fact]
     public async Task DiscoveryListIsSearchedSortedAndPaged()
     {
         using var factory = Device(new[] { Hp, Brother, Canon });

@@ -135,7 +135,9 @@ public class SnmpTests
     {
         var port = FreeUdpPort();
         using var printer = StartSnmpd("rocommunity printers\ncreateUser monitor SHA monitor-pass\nrouser monitor auth\n" +
-            "sysDescr Stand-in Printer\noverride .1.3.6.1.2.1.25.3.5.1.1.1 integer 3\n", port);
+            "sysDescr Stand-in Printer\noverride .1.3.6.1.2.1.25.3.5.1.1.1 integer 3\n" +
+            // A name that snmpget prints on two lines; the values after it keep their own names.
+            "override .1.3.6.1.2.1.1.5.0 octet_str 0x6c6f6262792d7072696e7465722d30370d0a\n", port);
         try
         {
             using var factory = Factory(out _);
@@ -146,6 +148,7 @@ public class SnmpTests
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var values = await Json(response);
             Assert.Equal("Stand-in Printer", (string)values["Description"]);
+            Assert.Equal("lobby-printer-07\r\n", (string)values["Name"]);
             Assert.Equal("3", (string)values["PrinterStatus"]);
 
             var own = new { V1Enabled = false, V3Enabled = true, V3Config = new { UserName = "monitor", AuthPassword = "monitor-pass" }, Port = port };

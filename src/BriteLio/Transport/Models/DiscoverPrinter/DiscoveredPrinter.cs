@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using BriteLio.Transport.Models.Printing;
 
 namespace BriteLio.Transport.Models.DiscoverPrinter;
@@ -8,6 +9,7 @@ namespace BriteLio.Transport.Models.DiscoverPrinter;
 public class DiscoveredPrinter : ModelBase
 {
     public string Name { get; set; }
+    [Required]
     public string IP { get; set; }
     public string HostName { get; set; }
     public BackendType Backend { get; set; }

@@ -24,20 +24,30 @@ public class ExternalSnmpMonitoringBackend : IExternalSnmpMonitoringBackend
             return Task.FromResult<Dictionary<string, string>>(null);
 
         var target = address.Contains(':') ? $"udp6:[{address}]:{config.Port}" : $"udp:{address}:{config.Port}";
-        var commandLine = $"snmpget -m '' -t 1 -r 1 -Oqv {credentials} {Shell.Quote(target)} {string.Join(" ", oids)}";
+        var commandLine = $"snmpget -m '' -t 1 -r 1 -Oqn {credentials} {Shell.Quote(target)} {string.Join(" ", oids)}";
         return Task.Run(() =>
         {
             var result = _host.Shell.Run(commandLine);
             if (!result.Success)
                 return null;
-            var lines = result.Output.Split('\n');
-            var values = new Dictionary<string, string>();
-            for (var i = 0; i < oids.Count && i < lines.Length; i++)
+            // Each value starts with its OID; a line that doesn't belongs to the value before it.
+            var raw = new Dictionary<string, string>();
+            string oid = null;
+            foreach (var line in result.Output.Split('\n'))
             {
-                var value = lines[i].Trim();
+                var space = line.IndexOf(' ');
+                if (space > 0 && oids.Contains(line[..space]))
+                    raw[oid = line[..space]] = line[(space + 1)..];
+                else if (oid != null)
+                    raw[oid] += "\n" + line;
+            }
+            var values = new Dictionary<string, string>();
+            foreach (var (key, text) in raw)
+            {
+                var value = text.Trim();
                 if (value.StartsWith("No Such "))
                     continue;
-                values[oids[i]] = value.Length > 1 && value[0] == '"' && value[^1] == '"' ? value[1..^1] : value;
+                values[key] = value.Length > 1 && value[0] == '"' && value[^1] == '"' ? value[1..^1] : value;
             }
             return values;
         });

@@ -4,8 +4,8 @@ using BriteLio.Transport.Models.EzeepHubGateway;
 namespace BriteLio.Config.Data.Backend.ezeepGateway;
 
 /// <summary>
-/// Keeps the gateway settings in the data folder and enables or disables the device's gateway
-/// service to match.
+/// Enables or disables the device's gateway service and, once that succeeded, keeps the gateway
+/// settings in the data folder.
 /// </summary>
 public class EzeepGatewayBackend : JsonInternBackend<EzeepHubGatewayBase>, IEzeepGatewayBackend
 {
@@ -19,11 +19,11 @@ public class EzeepGatewayBackend : JsonInternBackend<EzeepHubGatewayBase>, IEzee
 
     public override void SaveData(EzeepHubGatewayBase data)
     {
-        base.SaveData(data);
         var result = _host.Shell.Run(data.Enabled
             ? $"systemctl enable {Unit} && systemctl start {Unit}"
             : $"systemctl stop {Unit} && systemctl disable {Unit}");
         if (!result.Success)
             throw new CommandException("EZEEP_GATEWAY_APPLY_FAILED");
+        base.SaveData(data);
     }
 }

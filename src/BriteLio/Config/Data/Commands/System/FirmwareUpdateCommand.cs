@@ -32,10 +32,10 @@ public class FirmwareUpdateCommand : CommandBase
 
         try
         {
-            _manager.Action(change => change.Data.IsRestarting = true, false);
+            _manager.Action(change => { change.Data.IsRestarting = true; }, false);
             if (!_host.Shell.Run("swupdate -i " + Shell.Quote(_filePath)).Success)
             {
-                _manager.Action(change => change.Data.IsRestarting = false, false);
+                _manager.Action(change => { change.Data.IsRestarting = false; }, false);
                 throw new CommandException(UpdateFailed);
             }
         }

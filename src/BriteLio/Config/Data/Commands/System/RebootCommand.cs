@@ -20,10 +20,10 @@ public class RebootCommand : CommandBase
 
     public override Task Execute()
     {
-        _manager.Action(change => change.Data.IsRestarting = true, false);
+        _manager.Action(change => { change.Data.IsRestarting = true; }, false);
         if (!_host.Shell.Run("reboot").Success)
         {
-            _manager.Action(change => change.Data.IsRestarting = false, false);
+            _manager.Action(change => { change.Data.IsRestarting = false; }, false);
             throw new CommandException("ERROR_REBOOT_FAILED");
         }
         return Task.CompletedTask;
