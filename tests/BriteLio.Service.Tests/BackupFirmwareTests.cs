@@ -4,6 +4,7 @@ using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static BriteLio.Service.Tests.ServiceFactory;
@@ -95,7 +96,8 @@ public class BackupFirmwareTests
     {
         using var factory = Factory();
         var client = await factory.SignedInClient();
-        var old = "{\"Security\":{},\"Findpritner\":{\"IsActive\":false},\"SnmpManager\":{\"V1Config\":{\"CommunityStrings\":[{\"Community\":\"oldcomm\"},{\"Community\":\"lost\"}]}}}";
+        var old = "{\"Security\":{},\"Findpritner\":{\"IsActive\":false},\"SnmpManager\":{\"V1Config\":{\"CommunityStrings\":[{\"Community\":\"oldcomm\"},{\"Community\":\"lost\"}]}," +
+            "\"V3Config\":{\"Configurations\":[]}}}";
 
         var result = await WaitFor(client, await Upload(client, "api/v1/System/Import", Encoding.UTF8.GetBytes(old)));
 
@@ -199,5 +201,12 @@ public class BackupFirmwareTests
         Assert.Contains("1.0.5", unchanged);
         Assert.Equal("1.0.5", (string)stale["Version"]);
         Assert.Equal("1.1.0", (string)refreshed["Version"]);
+
+        // A refresh that the server refuses leaves the daily schedule running.
+        using var refused = Factory(server.Urls.First() + "/missing");
+        await refused.SignedInClient();
+        var service = refused.Services.GetRequiredService<BriteLio.Service.Services.FirmwareVersionsCacheService>();
+        await Task.WhenAny(service.ExecuteTask, Task.Delay(2000));
+        Assert.False(service.ExecuteTask.IsCompleted);
     }
 }

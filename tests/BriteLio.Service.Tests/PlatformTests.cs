@@ -59,6 +59,15 @@ public class PlatformTests
         Assert.Equal(HttpStatusCode.OK, config.StatusCode);
         Assert.Equal("", (string)(await Json(config))["HashedPassword"]);
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/v1/Security/GetConfig?token=wrong")).StatusCode);
+        var logOut = new HttpRequestMessage(HttpMethod.Post, "api/v1/Security/LogOut");
+        logOut.Headers.Authorization = withHeader.Headers.Authorization;
+        logOut.Headers.Add("X-Original-Host", "hub.example");
+        logOut.Headers.Add("X-Ezp-Hubgw", "/ezhub");
+        var noCookies = factory.CreateClient(new Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactoryClientOptions { HandleCookies = false });
+        var removal = Assert.Single((await noCookies.SendAsync(logOut)).Headers.GetValues("Set-Cookie"));
+        Assert.StartsWith("tpbx-auth=;", removal);
+        Assert.Contains("domain=hub.example", removal);
+        Assert.Contains("path=/ezhub", removal);
     }
 
     [Fact]
@@ -74,6 +83,13 @@ public class PlatformTests
         var errors = await Json(second);
         Assert.Equal("ERROR_PASSWORD_CUR_INCORRECT", (string)errors["Password"][0]);
         Assert.Equal("4", (string)errors["LoginTimeout"][0]);
+        // A correct sign-in from another client waits out the pending delay only, not the next one.
+        var third = client.PostAsJsonAsync("api/v1/Security/Token", new { Password = "wrong" });
+        await Task.Delay(500);
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        Assert.Equal(HttpStatusCode.Accepted, (await factory.CreateClient().PostAsJsonAsync("api/v1/Security/Token", new { Password = "Secret-1" })).StatusCode);
+        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(3.5), watch.Elapsed.ToString());
+        await third;
         await client.PostAsJsonAsync("api/v1/Security/Token", new { Password = "Secret-1" });
     }
 

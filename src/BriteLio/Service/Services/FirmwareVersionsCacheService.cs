@@ -74,8 +74,6 @@ namespace BriteLio.Service.Services
             }
             catch (Exception ex)
             {
-                // Non-transient refresh errors rethrown by the retry loop end up here and stop the
-                // daily loop for good.
                 _logHandler.Error($"Firmware version cache service error: " + ex.Message);
             }
             finally
@@ -109,8 +107,8 @@ namespace BriteLio.Service.Services
                     if (!IsTransientError(ex))
                     {
                         _logHandler.Warning("Non-transient error detected (" + ex.GetType().Name + "), not retrying.");
-                        // Rethrows to ExecuteAsync, which ends the daily schedule.
-                        throw;
+                        // Gives up this refresh; the daily schedule goes on.
+                        return;
                     }
 
                     if (attempt < maxRetries)
@@ -206,11 +204,11 @@ namespace BriteLio.Service.Services
                 return true; // Network error without status code
             }
 
-            // Timeouts are transient
-            if (ex is TimeoutException)
+            // Timeouts are transient, also HttpClient's, which come as a cancellation
+            if (ex is TimeoutException || ex.InnerException is TimeoutException)
                 return true;
 
-            // Other exceptions (cancellation, file I/O, parsing, etc.) are probably not transient
+            // Other exceptions (other cancellation, file I/O, parsing, etc.) are probably not transient
             return false;
         }
     }

@@ -24,7 +24,7 @@ namespace DalroTo.BriteLio.Service
             StartLogging();
 
             var cons = new WindsorContainer();
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             WindsorConfig.Register(cons, GlobalConfiguration.Configuration);
             WebApiConfig.Register(cons, GlobalConfiguration.Configuration);

@@ -119,8 +119,8 @@ namespace BriteLio.Service.Controllers.v1
                 UpdatePrinter(new DiscoveredPrinter[] { input }, action);
             }, false);
 
-            // Always starts the service, unlike Update, which checks the active switches first.
-            _autoAddService.Start();
+            // Starts the service only when discovery and automatic adding are both active.
+            _autoAddService.StartIfActive();
         }
 
         [HttpPost, ValidateModel]

@@ -46,15 +46,12 @@ namespace BriteLio.Service.Controllers.v1
         public async Task PollToken([FromBody] Mup.Lib.Model.LinkAndCodeResponse mup, CancellationToken cancellationToken)
         {
             // Cancels an earlier poll still waiting, so only the newest poll can set the token.
-            if (cts != null)
-            {
-                cts.Cancel();
-            }
-            cts = new CancellationTokenSource();
+            var pollCts = new CancellationTokenSource();
+            Interlocked.Exchange(ref cts, pollCts)?.Cancel();
 
 
             // The request's own token is not used; only a newer poll cancels this wait.
-            var result = await _mupManager.PollToken(mup, cts.Token);
+            var result = await _mupManager.PollToken(mup, pollCts.Token);
 
             // Stored in a static field, so the token is shared by every request and survives
             // between them.

@@ -80,15 +80,14 @@ namespace BriteLio.Service.Controllers.v1
         [ValidateModel]
         public void PullPrintingUrl([FromBody] PullPrintingConfig pp)
         {
-            // Reads the whole config, changes only the pull-printing address, then writes the
-            // whole object back, so other settings stay as read. A change made between the read
-            // and the write is overwritten.
+            // Changes only the pull-printing address and writes back only that section, so other
+            // settings stay as stored, also when they change between the read and the write.
             var conf = _mappingManager.GetData();
             conf.PullPrinting.Uri = pp.Uri;
 
             _mappingManager.Action(action =>
             {
-                action.Data = conf;
+                action.Data.PullPrinting = conf.PullPrinting;
             }, false);
         }
 

@@ -75,7 +75,7 @@ namespace BriteLio.Service.Controllers.v1
         [ValidateModel]
         public IActionResult LogOut()
         {
-            Response.Cookies.Delete(HubSessionCookieName);
+            Response.Cookies.Delete(HubSessionCookieName, new CookieOptions { Domain = ExtractOrigin(Log), Path = ExtractEzHubGwPath(Log) });
             return Ok();
         }
 
@@ -91,9 +91,9 @@ namespace BriteLio.Service.Controllers.v1
 
         private async Task SetLoginTimeout(bool isPasswordCorrect)
         {
+            await TimeOutTask;
             lock (LoginTimeoutLock)
             {
-                TimeOutTask.GetAwaiter().GetResult();
                 if (isPasswordCorrect)
                 {
                     LoginTimeout = 0;

@@ -18,7 +18,7 @@ namespace BriteLio.Service.Controllers.v1
                 if (ContainsKeyAndIsNotNull(snmpConfig, "V1Config") &&
                     snmpConfig.V1Config.ContainsKey("CommunityStrings"))
                 {
-                    if (snmpConfig.V1Config.CommunityStrings != null)
+                    if (snmpConfig.V1Config.CommunityStrings != null && snmpConfig.V1Config.CommunityStrings.HasValues)
                     {
                         // Only element zero is read; any later entries are discarded when the list
                         // is removed.
@@ -29,15 +29,15 @@ namespace BriteLio.Service.Controllers.v1
                         }
                     }
 
-                    // The list is removed even when it is null, so a section whose list is present
-                    // but null still ends up without the key.
+                    // The list is removed even when it is null or empty, so a section whose list is
+                    // present but holds nothing still ends up without the key.
                     snmpConfig.V1Config.Remove("CommunityStrings");
                 }
 
                 if (ContainsKeyAndIsNotNull(snmpConfig, "V3Config") &&
                     snmpConfig.V3Config.ContainsKey("Configurations"))
                 {
-                    if (snmpConfig.V3Config.Configurations != null)
+                    if (snmpConfig.V3Config.Configurations != null && snmpConfig.V3Config.Configurations.HasValues)
                     {
                         // Same rule as V1: element zero wins over existing section fields, and
                         // later entries are lost.

@@ -77,7 +77,7 @@ namespace DalroTo.BriteLio.Service.Logging
         {
             var codedesc = codepoint.ToString().ToLower();
 
-            var exrsn = (obj is Exception || codedesc.Contains("error"));
+            var exrsn = (obj is Exception || codedesc.Contains("error") || codedesc.Contains("fatal"));
             var failrsn = (codedesc.Contains("fail") || codedesc.Contains("warn"));
             var debugrsn = (codedesc.Contains("debug") || codedesc.Contains("trace"));
 

@@ -16,8 +16,8 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
         public override void OnActionExecuting(System.Web.Http.Controllers.HttpActionContext actionContext)
         {
             // Logged before the action runs, so every request leaves a start entry even if the
-            // action throws.
-            Log.Write(Action.Started, new { actionContext.Request.Method, actionContext.Request.RequestUri });
+            // action throws. The query is left out: it may carry the session token.
+            Log.Write(Action.Started, new { actionContext.Request.Method, RequestUri = actionContext.Request.RequestUri.GetLeftPart(System.UriPartial.Path) });
             base.OnActionExecuting(actionContext);
         }
 
@@ -29,7 +29,7 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
             Log.Write(Action.Completed, new
             {
                 actionExecutedContext.Request.Method,
-                actionExecutedContext.Request.RequestUri,
+                RequestUri = actionExecutedContext.Request.RequestUri.GetLeftPart(System.UriPartial.Path),
                 StatusCode = actionExecutedContext.Response?.StatusCode,
                 actionExecutedContext.Exception
             });

@@ -78,11 +78,11 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
                 // assign data
                 action.Data.CertificateConfig = data;
 
-                // verify
-                RemovedCertificateInUse(data, action);
+                // verify; the model first, so EAP is switched off only for a save that goes on.
                 // Any ValidationException here aborts the save inside the task; the client sees it
                 // only by polling the task status.
                 this.ValidateModel(action.Data);
+                RemovedCertificateInUse(data, action);
             }, false);
 
             // The one minute timeout tells the client how long to poll before giving up on the
@@ -140,8 +140,8 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
             // is any Eap enabled with one of the certs removed?
             switch (eap.SelectedType)
             {
-                // PEAP and any other type are left active whatever certificates are removed.
-                case EAPTypes.PEAP:
+                // MD5 and any other type are left active whatever certificates are removed.
+                case EAPTypes.MD5:
                     break;
                 case EAPTypes.TLS:
                 case EAPTypes.TTLS:
@@ -152,8 +152,8 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
                         DisableEAP();
                     }
                     break;
-                case EAPTypes.MD5:
-                    // MD5 only checks the root certificate, so a removed client certificate does
+                case EAPTypes.PEAP:
+                    // PEAP only checks the root certificate, so a removed client certificate does
                     // not affect it.
                     if (CheckCA(eap.RootCertThumbprint, data))
                     {
@@ -170,8 +170,7 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
         /// </summary>
         private void DisableEAP()
         {
-            // This runs inside the outer service save, so EAP is switched off even if a later
-            // check or ValidateModel throws and the certificate save fails.
+            // This runs inside the outer service save, after every check that can refuse it.
             _networkManager.Action(action => 
             {
                 action.Data.Eap.IsActive = false;
