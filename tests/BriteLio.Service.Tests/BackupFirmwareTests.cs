@@ -204,7 +204,6 @@ public class BackupFirmwareTests
 
         // A refresh that the server refuses leaves the daily schedule running.
         using var refused = Factory(server.Urls.First() + "/missing");
-        await refused.SignedInClient();
         var service = refused.Services.GetRequiredService<BriteLio.Service.Services.FirmwareVersionsCacheService>();
         await Task.WhenAny(service.ExecuteTask, Task.Delay(2000));
         Assert.False(service.ExecuteTask.IsCompleted);

@@ -80,14 +80,11 @@ namespace BriteLio.Service.Controllers.v1
         [ValidateModel]
         public void PullPrintingUrl([FromBody] PullPrintingConfig pp)
         {
-            // Changes only the pull-printing address and writes back only that section, so other
-            // settings stay as stored, also when they change between the read and the write.
-            var conf = _mappingManager.GetData();
-            conf.PullPrinting.Uri = pp.Uri;
-
+            // Changes only the pull-printing address, inside the guarded action, so other settings
+            // stay as stored.
             _mappingManager.Action(action =>
             {
-                action.Data.PullPrinting = conf.PullPrinting;
+                action.Data.PullPrinting.Uri = pp.Uri;
             }, false);
         }
 

@@ -75,7 +75,7 @@ namespace BriteLio.Service.Controllers.v1
         [ValidateModel]
         public IActionResult LogOut()
         {
-            Response.Cookies.Delete(HubSessionCookieName, new CookieOptions { Domain = ExtractOrigin(Log), Path = ExtractEzHubGwPath(Log) });
+            RemoveCookie();
             return Ok();
         }
 
@@ -191,7 +191,8 @@ namespace BriteLio.Service.Controllers.v1
 
         private void RemoveCookie()
         {
-            Response.Cookies.Delete(HubSessionCookieName);
+            // Same domain and path as AddSessionCookie, or the browser keeps the session cookie.
+            Response.Cookies.Delete(HubSessionCookieName, new CookieOptions { Domain = ExtractOrigin(Log), Path = ExtractEzHubGwPath(Log) });
         }
 
         private string ExtractOrigin(ILogHandler logHandler)
