@@ -9,8 +9,8 @@ using static BriteLio.Service.Tests.ServiceFactory;
 namespace BriteLio.Service.Tests;
 
 /// <summary>
-/// SNMP agent, manager defaults and proxy, printer monitoring. A real snmpd on 127.0.0.2 stands in
-/// for a network printer (and checks the agent configuration the hub writes).
+/// SNMP agent, manager defaults and proxy, printer monitoring. A real snmpd on this machine's network
+/// address (monitoring refuses loopback) stands in for a network printer (and checks the agent configuration the hub writes).
 /// </summary>
 public class SnmpTests
 {
@@ -44,19 +44,23 @@ public class SnmpTests
         throw new TimeoutException(url);
     }
 
+    private static readonly string PrinterHost = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+        .SelectMany(nic => nic.GetIPProperties().UnicastAddresses).Select(unicast => unicast.Address)
+        .First(address => address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address)).ToString();
+
     private static int FreeUdpPort()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0));
+        using var udp = new UdpClient(new IPEndPoint(IPAddress.Parse(PrinterHost), 0));
         return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
     }
 
-    /// <summary>A real snmpd on 127.0.0.2 with the given configuration.</summary>
+    /// <summary>A real snmpd on PrinterHost with the given configuration.</summary>
     private static Process StartSnmpd(string config, int port)
     {
         var dir = Path.Combine(Path.GetTempPath(), "britelio-tests", "snmpd-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         File.WriteAllText(Path.Combine(dir, "snmpd.conf"), config);
-        var info = new ProcessStartInfo("snmpd", $"-f -Lf /dev/null -C -c {dir}/snmpd.conf udp:127.0.0.2:{port}") { UseShellExecute = false };
+        var info = new ProcessStartInfo("snmpd", $"-f -Lf /dev/null -C -c {dir}/snmpd.conf udp:{PrinterHost}:{port}") { UseShellExecute = false };
         info.Environment["SNMP_PERSISTENT_DIR"] = dir;
         info.Environment["MIBS"] = "";
         var process = Process.Start(info);
@@ -95,8 +99,8 @@ public class SnmpTests
         {
             try
             {
-                Assert.NotEmpty(Snmpget($"-v2c -c hubread 127.0.0.2:{port} .1.3.6.1.2.1.1.1.0"));
-                Assert.NotEmpty(Snmpget($"-v3 -u hubuser -l authPriv -a SHA -A auth-pass-1 -x AES -X priv-pass-1 127.0.0.2:{port} .1.3.6.1.2.1.1.1.0"));
+                Assert.NotEmpty(Snmpget($"-v2c -c hubread {PrinterHost}:{port} .1.3.6.1.2.1.1.1.0"));
+                Assert.NotEmpty(Snmpget($"-v3 -u hubuser -l authPriv -a SHA -A auth-pass-1 -x AES -X priv-pass-1 {PrinterHost}:{port} .1.3.6.1.2.1.1.1.0"));
             }
             finally { agent.Kill(); }
         }
@@ -144,7 +148,7 @@ public class SnmpTests
             var client = await factory.SignedInClient();
             await Run(client, "api/v1/SnmpManager/SetGlobalSnmpConfig", new { V1Enabled = true, V1Config = new { Community = "printers" }, Port = port });
 
-            var response = await client.PostAsJsonAsync("api/v1/PrinterMonitoring/SNMPGET", PrinterAt("127.0.0.2"));
+            var response = await client.PostAsJsonAsync("api/v1/PrinterMonitoring/SNMPGET", PrinterAt(PrinterHost));
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var values = await Json(response);
             Assert.Equal("Stand-in Printer", (string)values["Description"]);
@@ -152,7 +156,7 @@ public class SnmpTests
             Assert.Equal("3", (string)values["PrinterStatus"]);
 
             var own = new { V1Enabled = false, V3Enabled = true, V3Config = new { UserName = "monitor", AuthPassword = "monitor-pass" }, Port = port };
-            Assert.Equal("Stand-in Printer", (string)(await Json(await client.PostAsJsonAsync("api/v1/PrinterMonitoring/SNMPGET", PrinterAt("127.0.0.2", own))))["Description"]);
+            Assert.Equal("Stand-in Printer", (string)(await Json(await client.PostAsJsonAsync("api/v1/PrinterMonitoring/SNMPGET", PrinterAt(PrinterHost, own))))["Description"]);
         }
         finally { printer.Kill(); }
     }
@@ -162,7 +166,7 @@ public class SnmpTests
     {
         using var factory = Factory(out _);
         var client = await factory.SignedInClient();
-        foreach (var printer in new[] { PrinterAt("127.0.0.2", backend: "NetworkUnix"), PrinterAt(" "), PrinterAt("no-such-host.invalid"), PrinterAt("127.0.0.1"), PrinterAt("127.0.0.3", new { Port = FreeUdpPort() }) })
+        foreach (var printer in new[] { PrinterAt(PrinterHost, backend: "NetworkUnix"), PrinterAt(" "), PrinterAt("no-such-host.invalid"), PrinterAt("127.0.0.1"), PrinterAt(PrinterHost, new { Port = FreeUdpPort() }) })
             Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsJsonAsync("api/v1/PrinterMonitoring/SNMPGET", printer)).StatusCode);
     }
 

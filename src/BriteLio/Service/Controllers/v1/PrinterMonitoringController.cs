@@ -50,7 +50,7 @@ namespace BriteLio.Service.Controllers.v1
                     ipAddress = hostEntry.AddressList[0];
                 }
 
-                var isLocalhost = IPAddress.Parse("127.0.0.1").Equals(ipAddress);
+                var isLocalhost = IPAddress.IsLoopback(ipAddress);
 
                 if (isLocalhost)
                 {

@@ -171,8 +171,11 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
             {
                 string validationKey = $"{nameof(data)}.{nameof(data.DownloadUrl)}";
 
-                WebResponse response = await WebRequestExtension.GET(data.DownloadUrl).GetResponseAsync();
-                return await PerformFirmwareUpdate(response.GetResponseStream(), validationKey);
+                using (WebResponse response = await WebRequestExtension.GET(data.DownloadUrl).GetResponseAsync())
+                using (Stream stream = response.GetResponseStream())
+                {
+                    return await PerformFirmwareUpdate(stream, validationKey);
+                }
             };
 
             using (new AccessSection(SemaphoreSlim))
