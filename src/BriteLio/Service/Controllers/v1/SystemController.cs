@@ -153,9 +153,8 @@ namespace BriteLio.Service.Controllers.v1
 			await Task.CompletedTask; // just to make async happy
 			var file = Request.Form.Files.Single();
 
-			string importString = null;
 			using var reader = new StreamReader(file.OpenReadStream(), Encoding.UTF8, true, 1024, false);
-			importString = reader.ReadToEnd();
+			var importString = reader.ReadToEnd();
 
 			var backup = Deserialize(importString, Log);
 
@@ -260,8 +259,7 @@ namespace BriteLio.Service.Controllers.v1
 
 				stream = response.GetResponseStream();
 
-				var result = await PerformFirmwareUpdate(stream, validationKey);
-				return result;
+				return await PerformFirmwareUpdate(stream, validationKey);
 			}
 			catch (WebException e)
 			{
@@ -294,8 +292,7 @@ namespace BriteLio.Service.Controllers.v1
 
 				ValidateFirmwareUpdateLength(file.Headers.ContentLength ?? -1, key);
 
-				var result = await PerformFirmwareUpdate(file.OpenReadStream(), key);
-				return result;
+				return await PerformFirmwareUpdate(file.OpenReadStream(), key);
 			}
 			catch (Exception e)
 			{
@@ -407,23 +404,21 @@ namespace BriteLio.Service.Controllers.v1
 			if (error != null)
 			{
 				ModelState.AddModelError(key, error);
-				throw new ValidationException(error ?? string.Empty);
+				throw new ValidationException(error);
 			}
 		}
 
 		#endregion Firmware
 
-		private static ConfigurationBackup Deserialize(string input, ILogHandler ls)
+		private static ConfigurationBackup Deserialize(string input, ILogHandler log)
 		{
 			try
 			{
-				var t = JsonConvert.DeserializeObject<ConfigurationBackup>(input);
-
-				return t;
+				return JsonConvert.DeserializeObject<ConfigurationBackup>(input);
 			}
 			catch (Exception e)
 			{
-				ls.Error(new { Key = "Import_DeserializationFailed", e.Message });
+				log.Error(new { Key = "Import_DeserializationFailed", e.Message });
 				throw new ValidationException(TranslationKey.ERROR_BACKUP_DATA_INVALID.ToString(), e);
 			}
 		}

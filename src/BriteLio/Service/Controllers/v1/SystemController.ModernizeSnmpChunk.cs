@@ -1,8 +1,3 @@
-// desc: SystemController
-
-using IO = System.IO;
-using WI = System.Security.Principal.WindowsIdentity;
-
 namespace BriteLio.Service.Controllers.v1
 {
     public partial class SystemController : BaseApiController

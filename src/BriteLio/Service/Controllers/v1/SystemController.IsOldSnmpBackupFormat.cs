@@ -1,6 +1,4 @@
 using Newtonsoft.Json.Linq;
-using static Microsoft.AspNetCore.Http.StatusCodes;
-using JsonSerializer = Newtonsoft.Json.JsonSerializer;
 namespace BriteLio.Service.Controllers.v1
 {
     public partial class SystemController : BaseApiController
