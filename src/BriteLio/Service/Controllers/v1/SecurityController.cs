@@ -18,7 +18,7 @@ namespace BriteLio.Service.Controllers.v1
         private const string xEzpHubGwHeader = "X-Ezp-Hubgw";
         private const string xOriginHostHeader = "X-Original-Host";
         private const string HubSessionCookieName = "tpbx-auth";
-        private const SameSiteMode coockieSameSiteMode = SameSiteMode.Strict;
+        private const SameSiteMode cookieSameSiteMode = SameSiteMode.Strict;
 
         private static int LoginTimeout;
         private static  readonly object LoginTimeoutLock = new object();
