@@ -45,8 +45,7 @@ namespace BriteLio.Service.Controllers.v1
         [HttpGet]
         public SnmpGlobalConfig GetGlobalSnmpConfig()
         {
-            var config = _managerManager.GetData();
-            return config;
+            return _managerManager.GetData();
         }
 
         [HttpGet]
@@ -54,8 +53,8 @@ namespace BriteLio.Service.Controllers.v1
         {
             var managerConfig = _managerManager.GetData();
             var isEnabled = managerConfig?.ProxyEnabled == true;
-            var agenentConfig = _agentManager.GetData();
-            var isAgentEnabled = agenentConfig != null && (agenentConfig.V1Enabled || agenentConfig.V3Enabled);
+            var agentConfig = _agentManager.GetData();
+            var isAgentEnabled = agentConfig != null && (agentConfig.V1Enabled || agentConfig.V3Enabled);
                 
             
             return new SnmpProxyConfig
