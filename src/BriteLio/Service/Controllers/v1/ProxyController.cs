@@ -45,8 +45,7 @@ namespace BriteLio.Service.Controllers.v1
         {
             using (new LogSection(Log, nameof(Proxy)))
             {
-                var proxy = _proxyDataManager.GetData();
-                return proxy;
+                return _proxyDataManager.GetData();
             }
         }
 
