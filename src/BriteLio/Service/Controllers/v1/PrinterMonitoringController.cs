@@ -38,9 +38,7 @@ namespace BriteLio.Service.Controllers.v1
                     return NoContent();
                 }
 
-                IPAddress ipAddress = null;
-
-                if (!IPAddress.TryParse(printer.Address.Computer, out ipAddress))
+                if (!IPAddress.TryParse(printer.Address.Computer, out var ipAddress))
                 {
                     var hostEntry = await Dns.GetHostEntryAsync(printer.Address.Computer);
                     if (hostEntry.AddressList.Length == 0)
