@@ -239,7 +239,6 @@ namespace BriteLio.Service.Controllers.v1
                     // then replaces the stored list as a whole.
                     var allPrinters = PrinterSaveCommandHelper.AddPrinters(
                         printers
-                        .Select(p => p)
                         .ToList(),
                         action.Data.PrinterConfig,
                         _findPrinterManager,
@@ -454,11 +453,11 @@ namespace BriteLio.Service.Controllers.v1
 
             _findPrinterManager.Action(a =>
             {
-                foreach (var discoveredPrinters in a.Data.Printers)
+                foreach (var discoveredPrinter in a.Data.Printers)
                 {
-                    if (ips.Contains(discoveredPrinters.IP) )
+                    if (ips.Contains(discoveredPrinter.IP) )
                     {
-                        discoveredPrinters.Hide = false;
+                        discoveredPrinter.Hide = false;
                     }
                 }
             }, false);
