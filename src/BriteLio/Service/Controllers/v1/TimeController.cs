@@ -21,10 +21,10 @@ public class TimeController : BaseApiController
     /// <summary>
     /// Initializes a new instance of the TimeController class.
     /// </summary>
-    public TimeController(ITimeDataManager TimeManager, IHost host, ISettings settings, ILogService logService) :
+    public TimeController(ITimeDataManager timeManager, IHost host, ISettings settings, ILogService logService) :
         base(host, settings, logService)
     {
-        this.TimeManager = TimeManager;
+        this.TimeManager = timeManager;
     }
 
     /// <summary>
