@@ -23,14 +23,14 @@ namespace DalroTo.BriteLio.Service
         {
             StartLogging();
 
-            var cons = new WindsorContainer();
+            var container = new WindsorContainer();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-            WindsorConfig.Register(cons, GlobalConfiguration.Configuration);
-            WebApiConfig.Register(cons, GlobalConfiguration.Configuration);
+            WindsorConfig.Register(container, GlobalConfiguration.Configuration);
+            WebApiConfig.Register(container, GlobalConfiguration.Configuration);
 
 
-            OnStartUp(cons);
+            OnStartUp(container);
         }
 
         private void OnStartUp(WindsorContainer container)
@@ -42,7 +42,7 @@ namespace DalroTo.BriteLio.Service
             var ezeepMgr = container.Resolve<IEzeepManager>();
 
             SetSystemInfo(hostService, settings, maintMgr);
-            SartServices(autoAdd, hostService, ezeepMgr);
+            StartServices(autoAdd, hostService, ezeepMgr);
 
             if (hostService != null) container.Release(hostService);
             if (settings != null) container.Release(settings);
@@ -51,7 +51,7 @@ namespace DalroTo.BriteLio.Service
             if (ezeepMgr != null) container.Release(ezeepMgr);
         }
 
-        private static void SartServices(IAutoAddService autoAdd, IHost host, IEzeepManager ezeepManager)
+        private static void StartServices(IAutoAddService autoAdd, IHost host, IEzeepManager ezeepManager)
         {
             if (autoAdd != null) autoAdd.Start();
             if (host != null) host.ServiceAction(Names.BonjourService, DebianServiceAction.Reload);
