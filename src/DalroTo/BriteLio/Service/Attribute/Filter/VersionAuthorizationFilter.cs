@@ -67,7 +67,7 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
             if (string.IsNullOrEmpty(version))
                 return true;
 
-            var mgr = TryGetMainrenanceDataManager(actionContext);
+            var mgr = TryGetMaintenanceDataManager(actionContext);
             var config = mgr?.GetData();
             var frontend = config?.Frontend;
 
@@ -165,7 +165,7 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
             }
         }
 
-        private IMaintenanceDataManager TryGetMainrenanceDataManager(HttpActionContext actionContext)
+        private IMaintenanceDataManager TryGetMaintenanceDataManager(HttpActionContext actionContext)
         {
             try
             {
