@@ -225,7 +225,7 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
         {
             // Throws only when no description matched; the description passed on is therefore
             // always null, so the thrown thumbprint is null too.
-            if (cd == null) ThrowInUSe(name, cd);
+            if (cd == null) ThrowInUse(name, cd);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
         /// certificate and a error key informing about the certificate being in use.
         /// </summary>
         /// <param name="name">The name of the assigned certificate</param>
-        private static void ThrowInUSe(string name, CertificateDescription data)
+        private static void ThrowInUse(string name, CertificateDescription data)
         {
             // The certificate name goes in as the member name of the ValidationResult, so the
             // client can tell which SSL setting still holds the certificate.
