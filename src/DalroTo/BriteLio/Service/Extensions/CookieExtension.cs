@@ -112,9 +112,9 @@ namespace DalroTo.BriteLio.Service.Extensions
             // The path defaults to "/" when X-Ezp-Hubgw is absent; otherwise the first header
             // value is used.
             var path = "/";
-            if(Request.Headers.TryGetValues(xEzpHubGwHeader, out var path2))
+            if(Request.Headers.TryGetValues(xEzpHubGwHeader, out var pathValues))
             {
-                path = path2.FirstOrDefault();
+                path = pathValues.FirstOrDefault();
             }
             logHandler?.Write(Log.Debug, $"{nameof(ExtractEzHubGwPath)} - {xEzpHubGwHeader}: {path}");
             return path;
