@@ -77,11 +77,11 @@ namespace DalroTo.BriteLio.Service.Logging
         {
             var codedesc = codepoint.ToString().ToLower();
 
-            var exrsn = (obj is Exception || codedesc.Contains("error") || codedesc.Contains("fatal"));
-            var failrsn = (codedesc.Contains("fail") || codedesc.Contains("warn"));
-            var debugrsn = (codedesc.Contains("debug") || codedesc.Contains("trace"));
+            var isError = (obj is Exception || codedesc.Contains("error") || codedesc.Contains("fatal"));
+            var isWarning = (codedesc.Contains("fail") || codedesc.Contains("warn"));
+            var isDebug = (codedesc.Contains("debug") || codedesc.Contains("trace"));
 
-            return debugrsn ? Level.Debug : (failrsn ? Level.Warn : (exrsn ? Level.Error : Level.Info));
+            return isDebug ? Level.Debug : (isWarning ? Level.Warn : (isError ? Level.Error : Level.Info));
         }
 
         #endregion
