@@ -78,16 +78,16 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
         public async Task<HttpResponseMessage> Export(string exportWithSecrets = null)
         {
 
-            bool exportOverRide = false;
+            bool exportSecrets = false;
             if (!string.IsNullOrEmpty(exportWithSecrets) && exportWithSecrets.Equals("true"))
             {
-                exportOverRide = true;
+                exportSecrets = true;
             }
 
             MemoryStream stream = new MemoryStream();
             StreamWriter writer = new StreamWriter(stream);
             ConfigurationBackup configuration = _backupDataManager.GetData();
-            var dataToExport = IncludeDataForHub2(configuration, exportOverRide);
+            var dataToExport = IncludeDataForHub2(configuration, exportSecrets);
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(dataToExport, Newtonsoft.Json.Formatting.Indented);
 
             await writer.WriteLineAsync(json);
