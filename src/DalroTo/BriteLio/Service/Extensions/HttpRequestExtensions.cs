@@ -43,8 +43,7 @@ namespace DalroTo.BriteLio.Service.Extensions
             }
             // Every part is buffered in memory, so upload size is bounded only by available
             // memory.
-            var streamProvider = await request.Content.ReadAsMultipartAsync(new MultipartMemoryStreamProvider());
-            return streamProvider;
+            return await request.Content.ReadAsMultipartAsync(new MultipartMemoryStreamProvider());
         }
     }
 }

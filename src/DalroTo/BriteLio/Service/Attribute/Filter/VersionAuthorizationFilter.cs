@@ -125,11 +125,10 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
 
         private string ExtractVersionFromParams(HttpControllerContext ctrlCtx)
         {
-            var version = ctrlCtx.Request.GetQueryNameValuePairs()
+            return ctrlCtx.Request.GetQueryNameValuePairs()
                 .Where(kvp => kvp.Key == VersionPropertyName)
                 .Select(kvp => kvp.Value)
                 .FirstOrDefault();
-            return version;
         }
 
         private string ExtractVersionFromUrl(string url)
