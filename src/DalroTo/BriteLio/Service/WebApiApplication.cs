@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using log4net.Config;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using Castle.Windsor;
 using DalroTo.BriteLio.Common.Logging;
 using DalroTo.BriteLio.Config.Data.Manager;

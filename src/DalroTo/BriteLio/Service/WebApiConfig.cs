@@ -1,18 +1,9 @@
-using System.Diagnostics.CodeAnalysis;
 using Castle.Windsor;
 using DalroTo.BriteLio.Service.Attribute.Filter;
 using DalroTo.BriteLio.Service.Config;
 using DalroTo.BriteLio.Service.Extensions;
-using DalroTo.BriteLio.Service.Infrastructure;
-using System;
 using System.Web.Http;
-using System.Web.Http.Controllers;
-using System.Web.Http.Services;
-using System.Web.Http.ExceptionHandling;
-using System.Web.Http.Tracing;
-using System.Web.Http.Dependencies;
 using System.Web.Http.Dispatcher;
-using System.Net.Http;
 
 namespace DalroTo.BriteLio.Service
 {

@@ -2,9 +2,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Runtime.CompilerServices;
 using System;
-using System.Security.Policy;
 
 namespace DalroTo.BriteLio.Service.Extensions
 {

@@ -6,7 +6,6 @@ namespace DalroTo.BriteLio.Service.Controllers.v1
     using System.Linq;
     using System.Net;
     using System.Net.Http;
-    using System.Net.Http.Headers;
     using System.Threading.Tasks;
     using System.Web.Http;
     using Config;

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Threading;
 using System.Web.Http;
 using DalroTo.BriteLio.Common.Logging;

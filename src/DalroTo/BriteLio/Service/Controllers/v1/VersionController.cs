@@ -1,8 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using System.Net.Http;
-using System.Security.Policy;
 using System.Web.Http;
-using System.Xml.Serialization;
 using DalroTo.BriteLio.Common.Constants.HTTP;
 using DalroTo.BriteLio.Common.Constants.HTTP.Header;
 using DalroTo.BriteLio.Common.Logging;
