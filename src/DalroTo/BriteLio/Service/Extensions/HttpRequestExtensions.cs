@@ -2,9 +2,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Runtime.CompilerServices;
 using System;
-using System.Security.Policy;
 
 namespace DalroTo.BriteLio.Service.Extensions
 {
@@ -43,8 +41,7 @@ namespace DalroTo.BriteLio.Service.Extensions
             }
             // Every part is buffered in memory, so upload size is bounded only by available
             // memory.
-            var streamProvider = await request.Content.ReadAsMultipartAsync(new MultipartMemoryStreamProvider());
-            return streamProvider;
+            return await request.Content.ReadAsMultipartAsync(new MultipartMemoryStreamProvider());
         }
     }
 }

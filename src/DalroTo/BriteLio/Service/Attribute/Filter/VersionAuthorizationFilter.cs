@@ -67,7 +67,7 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
             if (string.IsNullOrEmpty(version))
                 return true;
 
-            var mgr = TryGetMainrenanceDataManager(actionContext);
+            var mgr = TryGetMaintenanceDataManager(actionContext);
             var config = mgr?.GetData();
             var frontend = config?.Frontend;
 
@@ -125,11 +125,10 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
 
         private string ExtractVersionFromParams(HttpControllerContext ctrlCtx)
         {
-            var version = ctrlCtx.Request.GetQueryNameValuePairs()
+            return ctrlCtx.Request.GetQueryNameValuePairs()
                 .Where(kvp => kvp.Key == VersionPropertyName)
                 .Select(kvp => kvp.Value)
                 .FirstOrDefault();
-            return version;
         }
 
         private string ExtractVersionFromUrl(string url)
@@ -165,7 +164,7 @@ namespace DalroTo.BriteLio.Service.Attribute.Filter
             }
         }
 
-        private IMaintenanceDataManager TryGetMainrenanceDataManager(HttpActionContext actionContext)
+        private IMaintenanceDataManager TryGetMaintenanceDataManager(HttpActionContext actionContext)
         {
             try
             {
