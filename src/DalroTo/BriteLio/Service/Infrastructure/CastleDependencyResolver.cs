@@ -11,7 +11,7 @@ namespace DalroTo.BriteLio.Service.Infrastructure
 	
     #endregion
 
-    public class WindsorContollerAcitvator : IHttpControllerActivator
+    public class WindsorControllerActivator : IHttpControllerActivator
     {
         #region - Attributes -
         private readonly IWindsorContainer _container;
@@ -20,7 +20,7 @@ namespace DalroTo.BriteLio.Service.Infrastructure
 
         #region - Construction -
 
-        public WindsorContollerAcitvator(IWindsorContainer container)
+        public WindsorControllerActivator(IWindsorContainer container)
         {
             this._container = container;
         }
