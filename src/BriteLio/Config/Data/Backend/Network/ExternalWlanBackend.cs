@@ -1,5 +1,4 @@
 using BriteLio.Common.Hosting;
-using BriteLio.Config;
 using BriteLio.Transport.Models.Network;
 
 namespace BriteLio.Config.Data.Backend.Network;
