@@ -38,7 +38,7 @@ namespace BriteLio.Service.Controllers.v1
             var config = _serviceDataManager.GetData().EzeepConfig;
             // The token itself is never returned; the client only sees "connected" or an empty
             // string.
-            var accsessToken = string.IsNullOrWhiteSpace(config.AccessToken) ? "" : "connected";
+            var accessToken = string.IsNullOrWhiteSpace(config.AccessToken) ? "" : "connected";
             var model = new EzeepConnectorViewModel()
             {
                 AuthServer = config.AuthServer,
@@ -49,7 +49,7 @@ namespace BriteLio.Service.Controllers.v1
                 PairingCode = config.PairingCode,
                 PrintingServer = config.PrintingServer,
                 Tpuid = config.Tpuid,
-                AccessToken = accsessToken
+                AccessToken = accessToken
             };
             return model;
         }
