@@ -178,11 +178,11 @@ namespace BriteLio.Service.Controllers.v1
             // A role is in use only if its certificate was found; null means it would be removed.
             if (cd == null)
             {
-                ThrowInUSe(name, cd);
+                ThrowInUse(name, cd);
             }
         }
 
-        private static void ThrowInUSe(string name, CertificateDescription data)
+        private static void ThrowInUse(string name, CertificateDescription data)
         {
             // The thumbprint passed along is always null here, since this is only called when no
             // description was found.
