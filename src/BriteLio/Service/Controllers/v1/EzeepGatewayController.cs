@@ -11,20 +11,20 @@ namespace BriteLio.Service.Controllers.v1
 {
     public class EzeepGatewayController : BaseApiController
     {
-        private readonly IEzeepGatewayBackend _ezHubGateWayBackend;
+        private readonly IEzeepGatewayBackend _ezeepGatewayBackend;
         private readonly ITaskManager _taskManager;
 
-        public EzeepGatewayController(IEzeepGatewayBackend ezHubGateWayBackend, ITaskManager taskManager, 
+        public EzeepGatewayController(IEzeepGatewayBackend ezeepGatewayBackend, ITaskManager taskManager, 
             IHost host, ISettings settings, ILogService logService) : base(host, settings, logService)
         {
             _taskManager = taskManager;
-            _ezHubGateWayBackend = ezHubGateWayBackend;
+            _ezeepGatewayBackend = ezeepGatewayBackend;
         }
 
         [HttpGet]
         public EzeepHubGatewayBase Config()
         {
-            return _ezHubGateWayBackend.LoadData();
+            return _ezeepGatewayBackend.LoadData();
         }
 
         [HttpPost]
@@ -34,7 +34,7 @@ namespace BriteLio.Service.Controllers.v1
             // timeout handed back.
             var task = new TaskReference
             {
-                TaskId = _taskManager.Enqueue(() => _ezHubGateWayBackend.SaveData(config)),
+                TaskId = _taskManager.Enqueue(() => _ezeepGatewayBackend.SaveData(config)),
                 TimeOut = TimeSpan.FromSeconds(30)
             };
             return task;
