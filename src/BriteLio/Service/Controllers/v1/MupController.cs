@@ -62,7 +62,7 @@ namespace BriteLio.Service.Controllers.v1
         public IActionResult PublishPrinters()
         {
 
-            var cancelationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
 
             // Publishing needs a token from a completed poll, otherwise the request is rejected.
             if (string.IsNullOrWhiteSpace(_userToken))
@@ -79,9 +79,9 @@ namespace BriteLio.Service.Controllers.v1
                 // it ends.
                 lock (Config.Data.Backend.DalroTo.PrinterBackend.PrinterLock)
                 {
-                    _mupManager.PublishPrinters(_userToken, cancelationTokenSource.Token).GetAwaiter().GetResult();
+                    _mupManager.PublishPrinters(_userToken, cancellationTokenSource.Token).GetAwaiter().GetResult();
                 }
-            }, timeout, cancelationTokenSource);
+            }, timeout, cancellationTokenSource);
 
             return Ok(task);
         }
