@@ -157,9 +157,9 @@ namespace BriteLio.Service.Controllers.v1
             }
         }
 
-        private static void CheckCert(string name, string thumbprint, bool hasPrivateKey, IEnumerable<BriteLio.Transport.Models.Certificate.CertificateDescription> certConfig)
+        private static void CheckCert(string name, string thumbprint, bool hasPrivateKey, IEnumerable<BriteLio.Transport.Models.Certificate.CertificateDescription> descCertificates)
         {
-            if (HasCertificate(thumbprint, hasPrivateKey, certConfig) == null)
+            if (FindCertificate(thumbprint, hasPrivateKey, descCertificates) == null)
             {
                 // The offending property name goes into the validation result so the error is tied
                 // to that field.
@@ -167,7 +167,7 @@ namespace BriteLio.Service.Controllers.v1
             }
         }
 
-        private static BriteLio.Transport.Models.Certificate.CertificateDescription HasCertificate(string thumbprint, bool hasPrivateKey, IEnumerable<BriteLio.Transport.Models.Certificate.CertificateDescription> descCertificates)
+        private static BriteLio.Transport.Models.Certificate.CertificateDescription FindCertificate(string thumbprint, bool hasPrivateKey, IEnumerable<BriteLio.Transport.Models.Certificate.CertificateDescription> descCertificates)
         {
             // A blank thumbprint or an absent certificate list counts as not found, so the caller
             // reports the certificate as missing.
