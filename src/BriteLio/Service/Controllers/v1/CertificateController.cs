@@ -224,14 +224,12 @@ namespace BriteLio.Service.Controllers.v1
                 // validation message.
                 Log.Information(new { Point = CP.UploadFailedKnown, Exception = tEx });
                 //All known exceptions are handled by the ValidationException filter 
-                var ex = new ValidationException(new ValidationResult(tEx.Message), null, null);
-                throw ex;
+                throw new ValidationException(new ValidationResult(tEx.Message), null, null);
             }
             catch (Exception e)
             {
                 Log.Information(new { Point = CP.UploadFailedUnknown, Exception = e });
-                var ex = new ValidationException(new ValidationResult("ERROR_CERT_IMPORT_FAILED"), null, null);
-                throw ex;
+                throw new ValidationException(new ValidationResult("ERROR_CERT_IMPORT_FAILED"), null, null);
             }
 
             return result;
@@ -255,8 +253,7 @@ namespace BriteLio.Service.Controllers.v1
             catch (Exception e)
             {
                 Log.Information(e);
-                var ex = new ValidationException(new ValidationResult("ERROR_CERT_REMOVE_FAILED"), null, null);
-                throw ex;
+                throw new ValidationException(new ValidationResult("ERROR_CERT_REMOVE_FAILED"), null, null);
             }
 
             return await task.Task;
@@ -287,8 +284,7 @@ namespace BriteLio.Service.Controllers.v1
             catch (Exception e)
             {
                 Log.Information(new { Point = CP.UnlockFailedUnknown, Exception = e });
-                var ex = new ValidationException(new ValidationResult("ERROR_CERT_UNLOCK_FAILED"), null, null);
-                throw ex;
+                throw new ValidationException(new ValidationResult("ERROR_CERT_UNLOCK_FAILED"), null, null);
             }
 
             return await task.Task;
