@@ -22,15 +22,13 @@ namespace BriteLio.Service.Controllers.v1
         [HttpGet]
         public List<string> GetSupportedModels(string model, string manufacturer)
         {
-            var response = _cupsManager.GetSupportedModels(model, manufacturer);
-            return response;
+            return _cupsManager.GetSupportedModels(model, manufacturer);
         }
 
         [HttpGet]
         public List<string> GetPrinters()
         {
-            var response = _cupsManager.GetPrinters();
-            return response;
+            return _cupsManager.GetPrinters();
         }
 
         /// <summary>
@@ -39,8 +37,7 @@ namespace BriteLio.Service.Controllers.v1
         [HttpGet]
         public List<string> GetJobs(int? state)
         {
-            var response = _cupsManager.GetJobs(state);
-            return response;
+            return _cupsManager.GetJobs(state);
         }
     }
 }

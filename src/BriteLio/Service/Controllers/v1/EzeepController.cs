@@ -39,7 +39,7 @@ namespace BriteLio.Service.Controllers.v1
             // The token itself is never returned; the client only sees "connected" or an empty
             // string.
             var accessToken = string.IsNullOrWhiteSpace(config.AccessToken) ? "" : "connected";
-            var model = new EzeepConnectorViewModel()
+            return new EzeepConnectorViewModel()
             {
                 AuthServer = config.AuthServer,
                 AuthUrl = config.AuthUrl,
@@ -51,7 +51,6 @@ namespace BriteLio.Service.Controllers.v1
                 Tpuid = config.Tpuid,
                 AccessToken = accessToken
             };
-            return model;
         }
 
         [HttpPost]

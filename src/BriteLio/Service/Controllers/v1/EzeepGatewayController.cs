@@ -32,12 +32,11 @@ namespace BriteLio.Service.Controllers.v1
         {
             // Saving runs on the task queue; the caller polls the id, with 30 seconds as the
             // timeout handed back.
-            var task = new TaskReference
+            return new TaskReference
             {
                 TaskId = _taskManager.Enqueue(() => _ezeepGatewayBackend.SaveData(config)),
                 TimeOut = TimeSpan.FromSeconds(30)
             };
-            return task;
         }
     }
 }

@@ -60,8 +60,7 @@ namespace BriteLio.Service.Controllers.v1
             var result = _logConfigManager.GetData();
             tcs.SetResult(result);
 
-            var logConfig = await tcs.Task;
-            return logConfig;
+            return await tcs.Task;
         }
 
         [HttpPost, ValidateModel]

@@ -41,9 +41,7 @@ namespace BriteLio.Service.Controllers.v1
             // Lower-cased and split on single spaces, so two spaces in a row give an empty term.
             var searchList = searchText.Replace("*", "").ToLower().Split(' ');
             var mapping = _driverBackend.LoadData().ToArrayOptimized();
-            var output = _driverBackend.GetPrinterToDriverMapping(mapping, searchList, forceDriverFilter);
-
-            return output;
+            return _driverBackend.GetPrinterToDriverMapping(mapping, searchList, forceDriverFilter);
         }
 
         [HttpGet]
@@ -51,9 +49,7 @@ namespace BriteLio.Service.Controllers.v1
         {
             var mapping = _driverBackend.LoadData();
             // Each vendor appears once, even when many drivers share it.
-            var vendors = mapping.SelectUnique(entry => entry.Vendor);
-
-            return vendors;
+            return mapping.SelectUnique(entry => entry.Vendor);
         }
     }
 }
