@@ -37,7 +37,7 @@ namespace BriteLio.Service.Controllers.v1
             // which takes the same lock.
             lock (Config.Data.Backend.DalroTo.PrinterBackend.PrinterLock)
             {
-                DiscoverConfig discoverConfig = new DiscoverConfig();
+                DiscoverConfig discoverConfig;
                 if (forceBroadCast)
                 {
                     discoverConfig = _manager.PrinterBroadCast();
@@ -64,7 +64,7 @@ namespace BriteLio.Service.Controllers.v1
 
                 // When discovery is inactive no printers are returned at all, and HiddenCount
                 // keeps whatever the stored config holds.
-                if (discoverConfig?.IsActive == false)
+                if (!discoverConfig.IsActive)
                 {
                     discoverConfig.Printers = new List<DiscoveredPrinter>();
                 }
