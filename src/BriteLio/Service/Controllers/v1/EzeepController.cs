@@ -38,8 +38,8 @@ namespace BriteLio.Service.Controllers.v1
             var config = _serviceDataManager.GetData().EzeepConfig;
             // The token itself is never returned; the client only sees "connected" or an empty
             // string.
-            var accsessToken = string.IsNullOrWhiteSpace(config.AccessToken) ? "" : "connected";
-            var model = new EzeepConnectorViewModel()
+            var accessToken = string.IsNullOrWhiteSpace(config.AccessToken) ? "" : "connected";
+            return new EzeepConnectorViewModel()
             {
                 AuthServer = config.AuthServer,
                 AuthUrl = config.AuthUrl,
@@ -49,9 +49,8 @@ namespace BriteLio.Service.Controllers.v1
                 PairingCode = config.PairingCode,
                 PrintingServer = config.PrintingServer,
                 Tpuid = config.Tpuid,
-                AccessToken = accsessToken
+                AccessToken = accessToken
             };
-            return model;
         }
 
         [HttpPost]
