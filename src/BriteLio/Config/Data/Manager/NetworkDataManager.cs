@@ -6,7 +6,7 @@ namespace BriteLio.Config.Data.Manager;
 
 public class NetworkDataManager : DataManagerBase<NetworkConfig>, INetworkDataManager
 {
-    public NetworkDataManager(IInternalNetworkDataBackend intern, IexternalNetworkDataBackend externBackend)
+    public NetworkDataManager(IInternalNetworkDataBackend intern, IExternalNetworkDataBackend externBackend)
         : base(intern, externBackend)
     {
     }

@@ -42,7 +42,7 @@ namespace BriteLio.Service.Infrastructure.Topics
             // Each interface is registered once here, so reordering these lines does not change
             // what resolves. A second registration of the same interface would replace the earlier
             // one for single resolution.
-            services.AddTransient<IexternalNetworkDataBackend, ExternalNetworkDataBackend>();
+            services.AddTransient<IExternalNetworkDataBackend, ExternalNetworkDataBackend>();
             services.AddTransient<IExternResolveDataBackend, ExternResolveDataBackend>();
             services.AddTransient<IExternalInterfacesDataBackend, ExternalInterfacesDataBackend>();
             services.AddTransient<IExternalHostnameDataBackend, ExternalHostnameDataBackend>();

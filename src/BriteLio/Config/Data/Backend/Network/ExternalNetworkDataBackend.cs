@@ -9,7 +9,7 @@ namespace BriteLio.Config.Data.Backend.Network;
 /// Sets IPv4 and 802.1X on the device's wired connection profile and reactivates it. IPv6 and
 /// the description are only stored.
 /// </summary>
-public class ExternalNetworkDataBackend : IexternalNetworkDataBackend
+public class ExternalNetworkDataBackend : IExternalNetworkDataBackend
 {
     private const string ApplyFailed = "ERROR_NETWORK_APPLY_FAILED";
     private readonly IShell _shell;

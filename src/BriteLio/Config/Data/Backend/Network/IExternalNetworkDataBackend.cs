@@ -5,6 +5,6 @@ namespace BriteLio.Config.Data.Backend.Network;
 /// <summary>
 /// Sets the stored IPv4 and 802.1X settings on the device's wired connection.
 /// </summary>
-public interface IexternalNetworkDataBackend : IExternalDataBackend<NetworkConfig>
+public interface IExternalNetworkDataBackend : IExternalDataBackend<NetworkConfig>
 {
 }
