@@ -8,7 +8,7 @@ namespace BriteLio.Service
         public static void Main(string[] args)
         {
             // Blocks until the host shuts down.
-            WebHostExtensions.Run(BuildWebHost(args));
+            BuildWebHost(args).Run();
         }
 
         public static IWebHost BuildWebHost(string[] args)

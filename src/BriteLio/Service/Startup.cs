@@ -25,7 +25,7 @@ namespace BriteLio.Service
         public void ConfigureServices(IServiceCollection services)
         {
             // Topic registrations run before controllers and authentication are added.
-            ServiceCollectionTopicExtensions.RegisterTopics(services, Configuration, WebHostEnvironment);
+            services.RegisterTopics(Configuration, WebHostEnvironment);
 
             // WebApi Services with authentcation/authorization
             services.
