@@ -62,8 +62,8 @@ namespace BriteLio.Service
                 });
             // Authentication: To allow HubToken based clients to access hub data.
             services.
-                AddAuthentication("tpbx-auth")
-                .AddScheme<AuthenticationSchemeOptions, HubTokenHandler>("tpbx-auth", opt => new AuthenticationSchemeOptions());
+                AddAuthentication(HubTokenHandler.AuthScheme)
+                .AddScheme<AuthenticationSchemeOptions, HubTokenHandler>(HubTokenHandler.AuthScheme, opt => new AuthenticationSchemeOptions());
         }
 
 
