@@ -34,7 +34,7 @@ public class HubTokenHandler : AuthenticationHandler<AuthenticationSchemeOptions
         UrlEncoder encoder, ISystemClock clock, ITokenDataManager tokenManager, ISettings settings, ILogService logService)
         : base(options, logger, encoder, clock)
     {
-        _tokenDataManager = tokenManager ?? throw new ArgumentException("tokenManager"); ;
+        _tokenDataManager = tokenManager ?? throw new ArgumentException("tokenManager");
         _settings = settings ?? throw new ArgumentException("settings");
         _logHandler = logService.GetHandler(this);
     }
@@ -138,7 +138,7 @@ public class HubTokenHandler : AuthenticationHandler<AuthenticationSchemeOptions
     {
         // The ticket carries the token itself as identity; every authenticated caller gets the
         // Administrator type from TpbxToken.
-        var claim = new ClaimsPrincipal(new TpbxToken(requestToken));
+        var principal = new ClaimsPrincipal(new TpbxToken(requestToken));
 
         var now = DateTime.UtcNow;
         var properties = new AuthenticationProperties
@@ -149,9 +149,7 @@ public class HubTokenHandler : AuthenticationHandler<AuthenticationSchemeOptions
             IssuedUtc = now
         };
 
-        var ticket = new AuthenticationTicket(claim, properties, AuthScheme);
-
-        return ticket;
+        return new AuthenticationTicket(principal, properties, AuthScheme);
     }
 
     /// <summary>
