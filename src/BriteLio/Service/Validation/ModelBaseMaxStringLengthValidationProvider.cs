@@ -33,7 +33,7 @@ namespace BriteLio.Service.Validation
                 return;
 
             var propertyInfo = context.Key.PropertyInfo;
-            if (propertyInfo == null || propertyInfo?.GetMethod?.IsPublic != true)
+            if (propertyInfo == null || propertyInfo.GetMethod?.IsPublic != true)
                 return;
 
             // An explicit length attribute takes precedence over the default.

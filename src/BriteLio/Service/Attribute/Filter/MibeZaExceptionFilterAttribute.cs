@@ -51,7 +51,7 @@ public class MibeZaExceptionFilterAttribute : ExceptionFilterAttribute
         }
         else
         {
-            _log.Information($"general error ({context?.Exception?.GetType()})");
+            _log.Information($"general error ({context.Exception.GetType()})");
             context.Result = context.ToBadRequestResponse(context.Exception, "ERROR_UNEXPECTED_ERROR");
         }
     }
