@@ -165,7 +165,7 @@ namespace BriteLio.Service.Services
             // Schedule jittered fetch time in the range AroundMidnight - 120min to AroundMidnight + 120min
             DateTime tomorrow = now.Date.AddDays(1);
             // Upper bound is exclusive, so the offset is −120 to +119 minutes.
-            int jitterMinutes = _random.Next(-2 * 60, 2 * 60);
+            int jitterMinutes = _random.Next(-DailyFetchJitterHours * 60, DailyFetchJitterHours * 60);
             DateTime nextUtc = tomorrow.AddMinutes(jitterMinutes);
 
             // If somehow midnight already passed (shouldn't since delay ran to scheduled time), push to next day
