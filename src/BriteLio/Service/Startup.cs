@@ -25,7 +25,7 @@ namespace BriteLio.Service
         public void ConfigureServices(IServiceCollection services)
         {
             // Topic registrations run before controllers and authentication are added.
-            ServiceCollectionTopicExtensions.RegisterTopics(services, Configuration, WebHostEnvironment);
+            services.RegisterTopics(Configuration, WebHostEnvironment);
 
             // WebApi Services with authentcation/authorization
             services.
@@ -62,8 +62,8 @@ namespace BriteLio.Service
                 });
             // Authentication: To allow HubToken based clients to access hub data.
             services.
-                AddAuthentication("tpbx-auth")
-                .AddScheme<AuthenticationSchemeOptions, HubTokenHandler>("tpbx-auth", opt => new AuthenticationSchemeOptions());
+                AddAuthentication(HubTokenHandler.AuthScheme)
+                .AddScheme<AuthenticationSchemeOptions, HubTokenHandler>(HubTokenHandler.AuthScheme, opt => new AuthenticationSchemeOptions());
         }
 
 
