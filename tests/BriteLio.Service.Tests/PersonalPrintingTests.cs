@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using BriteLio.Common.Certificates;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using static BriteLio.Service.Tests.ServiceFactory;
 

@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http.Json;
 using BriteLio.Common.Tasks;
 using BriteLio.Config;
-using Newtonsoft.Json.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static BriteLio.Service.Tests.ServiceFactory;

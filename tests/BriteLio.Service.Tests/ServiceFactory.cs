@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using BriteLio.Service;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
