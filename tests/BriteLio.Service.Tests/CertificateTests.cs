@@ -67,15 +67,15 @@ public class CertificateTests
         using var _f = factory;
         var client = await factory.SignedInClient();
         using var ca = NewCertificate("ca");
-        using var client1 = NewCertificate("client");
+        using var clientCertificate = NewCertificate("client");
 
         (await Upload(client, System.Text.Encoding.ASCII.GetBytes(ca.ExportCertificatePem()))).EnsureSuccessStatusCode();
-        (await Upload(client, client1.Export(X509ContentType.Pkcs12))).EnsureSuccessStatusCode();
+        (await Upload(client, clientCertificate.Export(X509ContentType.Pkcs12))).EnsureSuccessStatusCode();
 
         var listed = await List(client);
         Assert.Equal(2, listed.Count);
         Assert.Contains(listed, c => (string)c["Thumbprint"] == ca.Thumbprint && !(bool)c["HasPrivateKey"] && (string)c["Subject"] == "CN=ca");
-        Assert.Contains(listed, c => (string)c["Thumbprint"] == client1.Thumbprint && (bool)c["HasPrivateKey"]);
+        Assert.Contains(listed, c => (string)c["Thumbprint"] == clientCertificate.Thumbprint && (bool)c["HasPrivateKey"]);
         Assert.Empty(Unconfirmed(factory));
     }
 
