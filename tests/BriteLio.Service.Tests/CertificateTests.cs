@@ -40,7 +40,7 @@ public class CertificateTests
     /// <summary>Posts the certificate list to keep and waits for the queued save.</summary>
     private static async Task<JToken> Keep(HttpClient client, params X509Certificate2[] keep)
     {
-        var list = keep.Select(c => new { c.Thumbprint, HasPrivateKey = c.HasPrivateKey });
+        var list = keep.Select(c => new { c.Thumbprint, c.HasPrivateKey });
         var queued = await Json(await client.PostAsJsonAsync("api/v1/Certificate/SetConfig", new { DescCertificates = list }));
         for (var i = 0; ; i++)
         {
